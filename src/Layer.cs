@@ -672,7 +672,7 @@ public class Layer
     /// a beginNode, only the nodes from that node to the end of the list are written, numbered
     /// again from 0. Null writes them all. NC always equals the number of nodes written.
     /// </summary>
-    public string GetSerializeDataPath(string pathIndex, PathCS path, GameObject beginNode )
+    public string GetSerializeDataPath(string pathIndex, PathCS path, GameObject beginNode = null)
     {
         string serializedData = "";
         string pathIndexStr = "_" + pathIndex;
@@ -862,7 +862,7 @@ public class Layer
     /// Always reads the entries of path "0" and shifts every node and handle position by
     /// setPosition. When basePath is given, the nodes are appended to it instead of to a new path.
     /// </summary>
-    public PathCS AddNodeFromText(string pathData,Vector3 setPosition, PathCS basePath)
+    public PathCS AddNodeFromText(string pathData,Vector3 setPosition = default, PathCS basePath = null)
     {
         PathCS ret = null;
         if (pathData != "")

@@ -33,7 +33,7 @@ public partial class MainCs : MonoBehaviour
             
             // A tag queued by a button press while the request was pending is dropped here, so it
             // never runs after the response arrives.
-            this.ClickedTag = "";
+            MainCs.ClickedTag = "";
 			// On failure, only an upload closes the open dialogs first. For the other request
 			// types the offline error dialog opens on top of what is already shown.
 			if (this.postRet == POST_RET.failure) {
@@ -45,7 +45,7 @@ public partial class MainCs : MonoBehaviour
                 if (this.requestType == REQUEST_TYPE.ExecuteUpLoad) {
                     // The memo that was just sent is kept in downLoadMemo, and the next list
                     // response writes it back into the memo box instead of the node-count default.
-                    this.downLoadMemo = this.inputMemo.text;
+                    MainCs.downLoadMemo = this.inputMemo.text;
                     HideAllDialog();
                 } else if (this.requestType == REQUEST_TYPE.ExecuteDowLoadSvgData) {
                     HideAllDialog();
@@ -107,8 +107,8 @@ public partial class MainCs : MonoBehaviour
                         this.textMessage.text = "upload memo";
                         // The memo box shows the memo from the last successful upload. Otherwise
                         // it gets a default naming the node count, e.g. "node count 42".
-                        if (this.downLoadMemo != ""){
-                            this.inputMemo.text = this.downLoadMemo;
+                        if (MainCs.downLoadMemo != ""){
+                            this.inputMemo.text = MainCs.downLoadMemo;
                         } else {
                             this.inputMemo.text = "node count " + nodeCount;
                         }
@@ -161,11 +161,11 @@ public partial class MainCs : MonoBehaviour
             float scrollWheel = Input.GetAxis("Mouse ScrollWheel");
             if (0 < scrollWheel)
             {
-                this.ClickedTag = MainCs.TagLBZoomIn;
+                MainCs.ClickedTag = MainCs.TagLBZoomIn;
             }
             else if (scrollWheel < 0)
             {
-                this.ClickedTag = MainCs.TagLBZoomOut;
+                MainCs.ClickedTag = MainCs.TagLBZoomOut;
             }
 
         }
@@ -216,11 +216,11 @@ public partial class MainCs : MonoBehaviour
                 // Ctrl+Down lowers the move rate only while it is above 1, and Ctrl+Up always
                 // raises it. The step size is decided in TagMoveRate0U and TagMoveRate0D below.
                 if (Input.GetKey(KeyCode.DownArrow) && Decimal.One < this.keyMoveRate){
-                    this.ClickedTag = MainCs.TagMoveRate0D;
+                    MainCs.ClickedTag = MainCs.TagMoveRate0D;
                     this.shortCutKey = false;
                 }
                 if (Input.GetKey(KeyCode.UpArrow)){
-                    this.ClickedTag = MainCs.TagMoveRate0U;
+                    MainCs.ClickedTag = MainCs.TagMoveRate0U;
                     this.shortCutKey = false;
                 }
 
@@ -365,7 +365,7 @@ public partial class MainCs : MonoBehaviour
                 }
                 // Escape clears the selection only in rectangle select mode.
                 if (Input.GetKey(KeyCode.Escape) && this.editMode == EDIT_MODE.RECT_SELECT_MODE){
-                    this.ClickedTag = MainCs.TagSelectedCancel;
+                    MainCs.ClickedTag = MainCs.TagSelectedCancel;
                 }
 
                 
@@ -385,11 +385,11 @@ public partial class MainCs : MonoBehaviour
         {
             // The tag is copied and the field cleared before the switch, so the command runs
             // exactly once even though many input paths write to ClickedTag.
-            string ClickedTag = this.ClickedTag;
+            string ClickedTag = MainCs.ClickedTag;
             // Only the file-load case sets btnStateFix to false. That skips SetButtonEnabled at
             // the end, so the load-failure message set in that case stays on screen.
             bool btnStateFix = true;
-            this.ClickedTag = "";
+            MainCs.ClickedTag = "";
 
             switch (ClickedTag)
             {
@@ -1427,13 +1427,13 @@ public partial class MainCs : MonoBehaviour
                     // The user and data ids come from the chosen list item. Unlock chooses between
                     // the two download URLs, and the result is loaded in the response handler.
                     Dictionary<string, string> gDic = new Dictionary<string, string>();
-                    gDic.Add("key1", this.downLoadUserId);
-                    gDic.Add("key2", this.downLoadDataId);
-                    gDic.Add("key3", this.appVersion);
+                    gDic.Add("key1", MainCs.downLoadUserId);
+                    gDic.Add("key2", MainCs.downLoadDataId);
+                    gDic.Add("key3", MainCs.appVersion);
                     if (this.Unlock){
-                        postExecute(REQUEST_TYPE.ExecuteDowLoadSvgData, this.downloadSvgDataUrl, gDic);
+                        postExecute(REQUEST_TYPE.ExecuteDowLoadSvgData, MainCs.downloadSvgDataUrl, gDic);
                     }else{
-                        postExecute(REQUEST_TYPE.ExecuteDowLoadSvgData, this.lockDownloadSvgDataUrl, gDic);
+                        postExecute(REQUEST_TYPE.ExecuteDowLoadSvgData, MainCs.lockDownloadSvgDataUrl, gDic);
                     }
 
                     break;
@@ -1446,13 +1446,13 @@ public partial class MainCs : MonoBehaviour
                     Dictionary<string, string> dic = new Dictionary<string, string>();
                     dic.Add("key1", PlayerPrefs.GetString(MainCs.PpfKey_UserMail));
                     dic.Add("key2", PlayerPrefs.GetString(MainCs.PpfKey_UserPass));
-                    dic.Add("key3", this.appVersion);
+                    dic.Add("key3", MainCs.appVersion);
                     dic.Add("key4", svgCs.GetSVG());
                     dic.Add("key5", this.layer.GetSerializeData());
                     dic.Add("key6", this.inputMemo.text);
                     dic.Add("key7", svgCs.GetDownLoadFileHeader());
                     dic.Add("key8", svgCs.GetViewFileHeader());
-                    postExecute(REQUEST_TYPE.ExecuteUpLoad, this.uploadUrl, dic);
+                    postExecute(REQUEST_TYPE.ExecuteUpLoad, MainCs.uploadUrl, dic);
                     break;
 
                 case MainCs.TagLoad:
@@ -1958,9 +1958,9 @@ public partial class MainCs : MonoBehaviour
                                     // step.
                                     if (10 < Mathf.Abs(distance)){
                                         if (0 < distance){
-                                            this.ClickedTag = MainCs.TagLBZoomIn;
+                                            MainCs.ClickedTag = MainCs.TagLBZoomIn;
                                         } else {
-                                            this.ClickedTag = MainCs.TagLBZoomOut;
+                                            MainCs.ClickedTag = MainCs.TagLBZoomOut;
                                         }
                                         this.pinchInOutStartLength = endLength;
                                     }
@@ -2456,7 +2456,7 @@ public partial class MainCs : MonoBehaviour
                 {
                     // cF scales screen pixels to world units from the camera depth. At z = -10 and
                     // nodeSizeS = 0.5, cF = 5 / 5 = 1, so one pixel moves the camera one unit.
-                    float cF = 5 / (this.main_camera.transform.position.z * -1 * this.nodeSizeS);
+                    float cF = 5 / (this.main_camera.transform.position.z * -1 * MainCs.nodeSizeS);
                     this.MoveCamera(this.cameraStartPosition.x + (this.inputStartPositionDisplay.x - screenPosition.x) / cF, this.cameraStartPosition.y + (this.inputStartPositionDisplay.y - screenPosition.y) / cF);
                     this.isCameraMove = true;
                 }

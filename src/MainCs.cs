@@ -11,7 +11,6 @@ using UnityEngine;
 using Vectrosity;
 using UnityEngine.UI;
 using UnityEngine.Networking;
-using LitJsonDemo;
 
 public partial class MainCs : MonoBehaviour
 {
@@ -32,32 +31,8 @@ public partial class MainCs : MonoBehaviour
     GameObject sri;
 
     ////////編集モードの種類///////////////////////////////////////////////////////////////
-    enum EDIT_MODE {
-        /// <summary>
-        /// editMode is an enum field with no initializer, so until it is assigned it holds the
-        /// value 0, which is this first member and not Defalt.
-        /// </summary>
-        NewHukidashi,
-        XXXspriteF,
-        Defalt,
-        MarqueeSelectRect,
-        MarqueeSelectFree,
-        MarqueePath,
-        Cut,
-
-        Arc,
-        Dent,
-        Erase,
-        CopyPaste,
-        Move,
-        Rotate,
-        FeedbackStart,
-        FeedbackEnd,
-        FeedbackGetPoints,
-        Resize,
-    }
     /// <summary>
-    /// Holds one EDIT_MODE at a time; with no initializer it starts as NewHukidashi, the zero
+    /// Holds one EDIT_MODE at a time; with no initializer it starts as NODE_ADD_MODE, the zero
     /// value.
     /// </summary>
     EDIT_MODE editMode;
