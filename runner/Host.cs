@@ -147,6 +147,7 @@ public class Host
         foreach (var l in VectorLine.All.Where(l => l.points3.Count > 0))
         {
             s.Append($"line {l.name} {l.lineType}:");
+            if (l.lineType == LineType.Points) { s.AppendLine($" {l.points3.Count} points"); continue; }
             for (int i = 0; i < l.points3.Count; i++)
                 s.Append(l.lineType == LineType.Discrete && i % 2 == 1 ? "-" : " ").Append(P(l.points3[i]));
             if (l.lineType == LineType.Discrete && l.Colors.Count > 0) s.Append(" colours " + string.Join(" ", l.Colors));

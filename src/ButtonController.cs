@@ -26,6 +26,7 @@ public class ButtonController: MonoBehaviour
         this.transform.SetParent(parent, false);
         this.toggle = toggle;
         this.checkedOn = false;
+        this.GetComponent<Button>().onClick.AddListener(OnClick);
 
         var this_div = this.GetComponent(typeof(RectTransform)) as RectTransform;
         this_div.sizeDelta = new Vector2(64, 64);

@@ -29,6 +29,12 @@ public class InputFieldSliderCs : MonoBehaviour {
 		this.mainCs = mainCs;
 		this.inputField = inputField;
 		slider = GetComponent<Slider>();
+		// 百分率の範囲（シーンで設定されていた値）
+		slider.minValue = 1;
+		slider.maxValue = 200;
+		slider.wholeNumbers = true;
+		slider.value = value;
+		slider.onValueChanged.AddListener( v => OnSliderValueChange() );
 		this.sliderType = sliderType;
 	}
 
@@ -37,6 +43,8 @@ public class InputFieldSliderCs : MonoBehaviour {
 	{
 		this.slider = slider;
 		inputField = GetComponent<InputField>();
+		inputField.onValueChanged.AddListener( t => OnTextValueChange() );
+		inputField.onEndEdit.AddListener( t => OnTextEndEdit() );
 	}
 
 	// Use this for initialization

@@ -16,6 +16,7 @@ public class InputMemo : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		inputField1 = GetComponent<InputField>();
+		inputField1.onValueChanged.AddListener( t => OnValueChange() );
 	}
 
 	public void OnValueChange()

@@ -28,6 +28,7 @@ public class ItemButtonClick : MonoBehaviour {
 		memo_txt.text = memo;
 
 		this.buttonId = buttonId;
+		GetComponent<Button>().onClick.AddListener( OnClick );
 	}
 
 

@@ -227,6 +227,7 @@ public partial class MainCs : MonoBehaviour {
         panelFileRect = ComCs.GetRectTransform(canvasFile.transform, "Panel_D1");
         textMessage = ComCs.GetFindCompornent(panelFileRect, "TextMessage", "Text") as Text;
         inputMemo = ComCs.GetFindCompornent(panelFileRect, "inputFieldMemo", "InputField") as InputField;
+        inputMemo.gameObject.AddComponent<InputMemo>();
         textFileRect = ComCs.GetRectTransform(panelFileRect.transform, "inputFieldMemo");
         gridFileRect = ComCs.GetRectTransform(panelFileRect.transform, "SvgDataView");
         downLoadList = gridFileRect.gameObject.GetComponent<ListViewController>();

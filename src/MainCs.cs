@@ -40,9 +40,9 @@ public partial class MainCs : MonoBehaviour
 
     LineDrawer lineDrawer;
     /// <summary>
-    /// Starts at 50 and is only a starting value here; how it changes is decided elsewhere.
+    /// Starts at the home zoom level 10, a key of zList, since Start redraws before NewBoard.
     /// </summary>
-    int zIndex = 50;
+    int zIndex = 10;
     bool isInsertMode=false;
 
     WWWForm wwwFormN;

@@ -20,6 +20,7 @@ public class ToggleController : MonoBehaviour
     {
         this.mainCs = mainCs;
         this.toggleType = toggleType;
+        GetComponent<UnityEngine.UI.Toggle>().onValueChanged.AddListener(isOn => OnChange());
     }
 
     public void OnChange()
