@@ -88,7 +88,7 @@ public class Host
 
     static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-    bool Busy() => Field("postRet").ToString() == "wait";
+    bool Busy() => Field("postRet").ToString() != "non";
     object Field(string name) => typeof(MainCs).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Main);
 
     static bool Click(GameObject button)
@@ -143,7 +143,7 @@ public class Host
         s.AppendLine("buttons: " + string.Join(" ", ShownButtons().Select(b => b.Key)));
         int row = 0;
         foreach (var r in Rows())
-            s.AppendLine($"row {row++}: " + string.Join(" | ", Texts(r.transform.root).Select(t => t.text)));
+            s.AppendLine($"row {row++}: " + string.Join(" | ", Texts(r.transform.parent.parent).Select(t => t.text)));
         foreach (var l in VectorLine.All.Where(l => l.points3.Count > 0))
         {
             s.Append($"line {l.name} {l.lineType}:");
