@@ -232,7 +232,6 @@ public partial class MainCs : MonoBehaviour {
         gridFileRect = ComCs.GetRectTransform(panelFileRect.transform, "SvgDataView");
         downLoadList = gridFileRect.gameObject.GetComponent<ListViewController>();
         downLoadList.itemRect = ComCs.GetRectTransform(gridFileRect.transform, "Viewport/Content");
-        downLoadList.itemPrefab = new GameObject("SvgDataItem");
         vScrollbarFileRect = ComCs.GetRectTransform(gridFileRect.transform, "vScrollbar");
 
         //　下絵
