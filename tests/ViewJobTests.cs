@@ -94,4 +94,22 @@ public class ViewJobTests : EngineTest
         Assert.DoesNotContain("TagNew", Run("press TagDialogFile"));
         Environment.SetEnvironmentVariable("WEB_ORIGIN_MAP", null);
     }
+
+    [Fact]
+    public void EmptyBoardIsNotQuickSavedAndOffersNoSvgSave()
+    {
+        Start();
+        Assert.DoesNotContain("TextA: save", Run("keys LeftControl+S"));
+        Assert.False(System.IO.File.Exists(System.IO.Path.Combine(DataDir, "saveData.txt")));
+        Assert.Contains("buttons: TagNew TagLoad TagDialogClose", Run("press TagDialogFile"));
+    }
+
+    [Fact]
+    public void GridPitchDownIsOfferedOnlyAboveOneMillimetre()
+    {
+        Start();
+        Assert.DoesNotContain("TagGridPitchDown", Run("frames 1"));
+        Assert.Contains("TagGridPitchDown", Run("press TagGridPitchUp"));
+        Assert.DoesNotContain("TagGridPitchDown", Run("press TagGridPitchDown"));
+    }
 }
