@@ -82,8 +82,26 @@ public class Host
                 for (int i = 0; i < 300 && Time.time >= 0; i++) { System.Threading.Thread.Sleep(10); Engine.Frame(); if (!Busy()) break; }
                 return true;
             case "screen": output.Write(Screen()); return true;
+            case "file": AnswerFileDialog(rest); return true;
             default: return false;
         }
+    }
+
+    /// <summary>When the next file dialog is open (its modal loop runs the timer), types the path into
+    /// its focused file-name box and presses its OK button, or presses Cancel for "cancel".</summary>
+    static void AnswerFileDialog(string path)
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            var form = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().LastOrDefault(f => f.AcceptButton != null);
+            if (form == null) return;
+            timer.Dispose();
+            if (path == "cancel") { ((System.Windows.Forms.Button)form.CancelButton).PerformClick(); return; }
+            form.ActiveControl.Text = path;
+            ((System.Windows.Forms.Button)form.AcceptButton).PerformClick();
+        };
+        timer.Start();
     }
 
     static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);

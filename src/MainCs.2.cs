@@ -231,6 +231,7 @@ public partial class MainCs : MonoBehaviour {
         textFileRect = ComCs.GetRectTransform(panelFileRect.transform, "inputFieldMemo");
         gridFileRect = ComCs.GetRectTransform(panelFileRect.transform, "SvgDataView");
         downLoadList = gridFileRect.gameObject.GetComponent<ListViewController>();
+        downLoadList.itemRect = ComCs.GetRectTransform(gridFileRect.transform, "Viewport/Content");
         vScrollbarFileRect = ComCs.GetRectTransform(gridFileRect.transform, "vScrollbar");
 
         //　下絵
