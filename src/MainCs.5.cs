@@ -866,11 +866,11 @@ public partial class MainCs : MonoBehaviour
                 layer.RemovePath(path);
             }
             // The polygon and the STL text are built from the collected point lists before
-            // UndoRedo(-1) is called.
+            // UndoRedo(0) reloads the current history entry, which brings the removed paths back.
             PolygonUtil polygon = new PolygonUtil(lists, 2f);
             StlUtil stl = new StlUtil();
             string stlData = stl.GetStlLines(polygon);
-            UndoRedo(-1);
+            UndoRedo(0);
             WindowsFileIO stlFileIO = new WindowsFileIO();
             stlFileIO.SaveTextFile("stl", stlData);
         }
