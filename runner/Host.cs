@@ -148,7 +148,7 @@ public class Host
         Engine.Objects.Where(Shown).SelectMany(o => o.Components).OfType<ItemButtonClick>();
 
     /// <summary>The screen as text: texts shown, tool buttons shown, list rows, the lines given to
-    /// the renderer and the node markers.</summary>
+    /// the renderer, the node markers and the tracing picture.</summary>
     public string Screen()
     {
         var s = new StringBuilder("== screen ==\n");
@@ -176,6 +176,8 @@ public class Host
             var n = o.GetComponent<NodeCS>();
             s.AppendLine($"node {o.name} {P(o.transform.position)}{(n.IsSelected ? " selected" : "")} {o.GetComponent<MeshRenderer>().material.color}");
         }
+        foreach (var r in Engine.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.Components).OfType<SpriteRenderer>().Where(r => r.sprite != null))
+            s.AppendLine($"sprite {r.gameObject.name} {r.sprite.texture.width}x{r.sprite.texture.height} scale {r.transform.localScale.x:0.###}");
         return s.ToString();
     }
 
