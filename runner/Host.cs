@@ -82,8 +82,26 @@ public class Host
                 for (int i = 0; i < 300 && Time.time >= 0; i++) { System.Threading.Thread.Sleep(10); Engine.Frame(); if (!Busy()) break; }
                 return true;
             case "screen": output.Write(Screen()); return true;
+            case "file": AnswerFileDialog(rest); return true;
             default: return false;
         }
+    }
+
+    /// <summary>When the next file dialog is open (its modal loop runs the timer), types the path into
+    /// its focused file-name box and presses its OK button, or presses Cancel for "cancel".</summary>
+    static void AnswerFileDialog(string path)
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            var form = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().LastOrDefault(f => f.AcceptButton != null);
+            if (form == null) return;
+            timer.Dispose();
+            if (path == "cancel") { ((System.Windows.Forms.Button)form.CancelButton).PerformClick(); return; }
+            form.ActiveControl.Text = path;
+            ((System.Windows.Forms.Button)form.AcceptButton).PerformClick();
+        };
+        timer.Start();
     }
 
     static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
@@ -130,7 +148,7 @@ public class Host
         Engine.Objects.Where(Shown).SelectMany(o => o.Components).OfType<ItemButtonClick>();
 
     /// <summary>The screen as text: texts shown, tool buttons shown, list rows, the lines given to
-    /// the renderer and the node markers.</summary>
+    /// the renderer, the node markers and the tracing picture.</summary>
     public string Screen()
     {
         var s = new StringBuilder("== screen ==\n");
@@ -158,6 +176,8 @@ public class Host
             var n = o.GetComponent<NodeCS>();
             s.AppendLine($"node {o.name} {P(o.transform.position)}{(n.IsSelected ? " selected" : "")} {o.GetComponent<MeshRenderer>().material.color}");
         }
+        foreach (var r in Engine.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.Components).OfType<SpriteRenderer>().Where(r => r.sprite != null))
+            s.AppendLine($"sprite {r.gameObject.name} {r.sprite.texture.width}x{r.sprite.texture.height} scale {r.transform.localScale.x:0.###}");
         return s.ToString();
     }
 
