@@ -242,9 +242,9 @@ public partial class MainCs : MonoBehaviour
             endNode = layer.AddNodeFromText(data).GetBeginNode();
         }
         Redraw();
-        // The order is decided with ComCs.IsApproximately rather than reference equality, because
-        // endNode may belong to a rebuilt path.
-        if (ComCs.IsApproximately(segmentNode_0, beginNode))
+        // The order is decided by reference: a rebuilt path's begin is the copy of segmentNode_1,
+        // which may lie on segmentNode_0 (an erase of length 0).
+        if (segmentNode_0 == beginNode)
         {
             return new GameObject[] { beginNode, endNode };
         }
