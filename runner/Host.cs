@@ -23,7 +23,8 @@ public class Host
         Engine.Reset();
         VectorLine.All.Clear();
         Main = new GameObject("Main").AddComponent<MainCs>();
-        Engine.Frame();
+        // The player shows a few frames before any input can land.
+        for (int i = 0; i < 3; i++) Engine.Frame();
     }
 
     /// <summary>Runs one command line; returns false for an unknown or impossible command.</summary>
@@ -79,7 +80,7 @@ public class Host
                 return true;
             case "frames": for (int i = int.Parse(a[1]); i > 0; i--) Engine.Frame(); return true;
             case "wait":
-                for (int i = 0; i < 300 && Time.time >= 0; i++) { System.Threading.Thread.Sleep(10); Engine.Frame(); if (!Busy()) break; }
+                for (int i = 0; i < 300; i++) { System.Threading.Thread.Sleep(10); Engine.Frame(); if (!Busy()) break; }
                 return true;
             case "screen": output.Write(Screen()); return true;
             case "file": AnswerFileDialog(rest); return true;
