@@ -26,6 +26,7 @@ namespace UnityEngine
         {
             objects.Clear(); behaviours.Clear(); pendingDestroy.Clear(); coroutines.Clear();
             Input.Reset();
+            PlayerPrefs.Forget();
             Time.time = 0;
         }
 
@@ -167,6 +168,9 @@ namespace UnityEngine
                 return values;
             }
         }
+
+        /// <summary>A fresh start reads the file again, as a new run does.</summary>
+        internal static void Forget() => values = null;
 
         public static int GetInt(string key, int defaultValue = 0) =>
             Values.TryGetValue(key, out var v) && int.TryParse(v, out var i) ? i : defaultValue;
