@@ -13,6 +13,14 @@ public abstract class EngineTest : IDisposable
     protected Host Host;
     protected readonly StringWriter Out = new StringWriter();
 
+    /// <summary>Mono's file dialogs start in the folder they remember from the last run (kept in the
+    /// tests' own home, see test.runsettings), which may be gone by now: each run starts afresh.</summary>
+    static EngineTest()
+    {
+        var home = Environment.GetEnvironmentVariable("HOME") ?? "";
+        if (home.EndsWith("outline-editor-test-home")) File.Delete(Path.Combine(home, ".mono", "mwf_config"));
+    }
+
     protected EngineTest() => Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataDir);
 
     protected Host Start()
