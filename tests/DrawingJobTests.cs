@@ -5,12 +5,12 @@ using Xunit;
 public class DrawingJobTests : EngineTest
 {
     // World (x,y) mm to screen: 1 mm is about 17.3 px, (0,0) at (640,400); the grid snaps.
-    static readonly string[] Square = { "press TagSquare", "down 540 300", "move 740 500", "up 740 500", "press TagSelectRect", "click 900 100" };
+    static readonly string[] UnselectedSquare = Square.Concat(new[] { "press TagSelectRect", "click 900 100" }).ToArray();
     static readonly string[] TwoOpenPaths = { "press TagNodeAdd", "click 540 300", "click 740 300", "press TagOpenPath",
         "press TagNodeAdd", "click 540 500", "click 740 500", "press TagOpenPath", "press TagSelectRect" };
 
     string RunAfter(string[] setup, params string[] cmds) { Start(); Run(setup); return Run(cmds); }
-    static string[] Nodes(string screen) => screen.Split('\n').Where(l => l.StartsWith("node ")).ToArray();
+    static string[] Nodes(string screen) => NodeLines(screen);
     static string Lines(string screen) => screen.Split('\n').First(l => l.StartsWith("line Line "));
 
     [Fact]
@@ -57,7 +57,7 @@ public class DrawingJobTests : EngineTest
     [Fact]
     public void J7RectangleSelectsNodesInsideThenSegmentsCrossedAndEscClears()
     {
-        var s = RunAfter(Square, "down 500 250", "move 780 350", "up 780 350");
+        var s = RunAfter(UnselectedSquare, "down 500 250", "move 780 350", "up 780 350");
         Assert.Equal(2, Nodes(s).Count(n => n.Contains("selected")));
         Assert.DoesNotContain("selected", Run("keys Escape"));
         s = Run("down 600 250", "move 680 350", "up 680 350");
@@ -89,7 +89,7 @@ public class DrawingJobTests : EngineTest
     public void J11MoveByDragArrowsButtonsAndSteps()
     {
         Start();
-        Run("press TagSquare", "down 540 300", "move 740 500", "up 740 500");
+        Run(Square);
         Assert.Contains("node n_0_3 (-4,-6)", Run("down 540 300", "move 560 300", "move 575 300", "up 575 300"));
         Assert.Contains("node n_0_3 (-3,-5)", Run("press TagMoveR", "keys UpArrow"));
         var s = Run("press TagMoveRate1U", "press TagMoveU");
@@ -128,14 +128,14 @@ public class DrawingJobTests : EngineTest
             "click 640 300", "click 740 300", "press TagSdel");
         Assert.Contains("text TextA:  node 4 path 2", s);
         Assert.Contains("(-6,-6)-(0,-6) (6,-6)-(12,-6)", s);
-        s = RunAfter(Square, "click 540 300", "click 740 300", "keys Delete");
+        s = RunAfter(UnselectedSquare, "click 540 300", "click 740 300", "keys Delete");
         Assert.Contains("(-6,-6)-(-6,6) (-6,6)-(6,6) (6,6)-(6,-6) colours", s);
     }
 
     [Fact]
     public void J15SplitAtANodeOpensTheSquareThere()
     {
-        var s = RunAfter(Square, "click 740 300", "press TagNNN");
+        var s = RunAfter(UnselectedSquare, "click 740 300", "press TagNNN");
         Assert.Equal(5, Nodes(s).Length);
         Assert.Contains("(6,-6)-(-6,-6) (-6,-6)-(-6,6) (-6,6)-(6,6) (6,6)-(6,-6) colours", s);
     }
@@ -143,7 +143,7 @@ public class DrawingJobTests : EngineTest
     [Fact]
     public void J16MidpointNodeIsInsertedAndSelected()
     {
-        var s = RunAfter(Square, "click 540 300", "click 740 300", "press TagS2n");
+        var s = RunAfter(UnselectedSquare, "click 540 300", "click 740 300", "press TagS2n");
         Assert.Contains("(6,-6)-(0,-6) (0,-6)-(-6,-6)", s);
         Assert.Contains("(0,-6) selected", s);
     }

@@ -7,7 +7,6 @@ using Xunit;
 [Collection("engine")]
 public class FileJobTests : EngineTest
 {
-    static readonly string[] Square = { "press TagSquare", "down 540 300", "move 740 500", "up 740 500" };
     static readonly string[] Hole = { "press TagSquare", "down 600 360", "move 680 440", "up 680 440" };
 
     string FilePath(string name) => Path.Combine(Directory.CreateDirectory(DataDir).FullName, name);

@@ -8,15 +8,16 @@ using Xunit;
 
 /// <summary>J38-J42 against the drawing server's replacement, started here on a free loopback port.</summary>
 [Collection("engine")]
-public class ServerJobTests : EngineTest, IDisposable
+public class ServerJobTests : EngineTest
 {
     readonly string store = Path.Combine(Path.GetTempPath(), "server-test-" + Guid.NewGuid().ToString("N"));
     readonly DrawingServer server;
 
     static readonly string[] Login = { "keys LeftShift+LeftControl+U", "press TagDialogFile", "wait", "press TagIdPwShow",
         "type inputFieldMail a@b.c", "type inputFieldPass pw", "press TagShowPass", "press TagIdPwCommit", "wait" };
-    static readonly string[] Square = { "press TagDialogClose", "press TagNodeAdd", "click 540 300", "click 740 300", "click 740 500", "click 540 500", "click 543 296" };
+    static readonly string[] Drawing = new[] { "press TagDialogClose" }.Concat(Polyline).ToArray();
     static readonly string[] Upload = { "press TagDialogFile", "wait", "type inputFieldMemo square_one! 6mm", "press TagUpLoad", "wait", "frames 2" };
+    static readonly string[] LoginAndUpload = Login.Concat(Drawing).Concat(Upload).ToArray();
 
     public ServerJobTests()
     {
@@ -30,7 +31,7 @@ public class ServerJobTests : EngineTest, IDisposable
         Start();
     }
 
-    public new void Dispose()
+    public override void Dispose()
     {
         server.Stop();
         Environment.SetEnvironmentVariable("WEB_ORIGIN_MAP", null);
@@ -38,7 +39,7 @@ public class ServerJobTests : EngineTest, IDisposable
         base.Dispose();
     }
 
-    static int Nodes(string screen) => screen.Split('\n').Count(l => l.StartsWith("node "));
+    static int Nodes(string screen) => NodeLines(screen).Length;
 
     [Fact]
     public void J39_LoginKeepsTheCredentialsAndAWrongPasswordIsRefused()
@@ -52,7 +53,7 @@ public class ServerJobTests : EngineTest, IDisposable
     [Fact]
     public void J38_FileListShowsTheUploadsAndCloses()
     {
-        Run(Login.Concat(Square).Concat(Upload).ToArray());
+        Run(LoginAndUpload);
         Assert.Contains("row 0: [      1 ]", Run("press TagDialogFile", "wait"));
         Assert.DoesNotContain("row 0", Run("press TagDialogClose"));
     }
@@ -60,7 +61,7 @@ public class ServerJobTests : EngineTest, IDisposable
     [Fact]
     public void J40_UploadStoresTheDrawingWithTheFilteredMemo()
     {
-        Run(Login.Concat(Square).Concat(Upload).ToArray());
+        Run(LoginAndUpload);
         Assert.Equal("squareone 6mm", File.ReadAllText(Path.Combine(store, "1", "memo")));
         Assert.StartsWith("PC@1|", File.ReadAllText(Path.Combine(store, "1", "data")));
     }
@@ -68,7 +69,7 @@ public class ServerJobTests : EngineTest, IDisposable
     [Fact]
     public void J41_RowReplacesTheBoardAndInsertAddsAlsoWhileLocked()
     {
-        Run(Login.Concat(Square).Concat(Upload).ToArray());
+        Run(LoginAndUpload);
         Run("press TagNodeAdd", "click 600 360", "click 680 360", "click 680 440", "click 600 440", "click 602 358");
         var screen = Run("press TagDialogFile", "wait", "row 0", "wait");
         Assert.Equal(4, Nodes(screen));

@@ -7,12 +7,11 @@ using Xunit;
 [Collection("engine")]
 public class ShapeJobTests : EngineTest
 {
-    static readonly string[] Square = { "press TagSquare", "down 540 300", "move 740 500", "up 740 500" };
     static readonly string[] BottomSegment = { "press TagSelectRect", "down 630 290", "move 650 310", "up 650 310" };
     static readonly string[] Corner = { "press TagSelectRect", "down 730 290", "move 750 310", "up 750 310" };
 
     string Draw(params string[][] parts) => Run(parts.SelectMany(p => p).ToArray());
-    static int Nodes(string screen) => screen.Split('\n').Count(l => l.StartsWith("node "));
+    static int Nodes(string screen) => NodeLines(screen).Length;
 
     /// <summary>The runner saves PlayerPrefs at exit; the next start reads them.</summary>
     void Restart() { PlayerPrefs.Save(); Start(); }

@@ -29,8 +29,8 @@ public class StartTests : EngineTest
     public void PolylineClosesWhenTheLastClickSnapsOntoTheFirstNode()
     {
         Start();
-        var screen = Run("press TagNodeAdd", "click 540 300", "click 740 300", "click 740 500", "click 540 500", "click 543 296", "screen");
-        Assert.Equal(4, screen.Split('\n').Count(l => l.StartsWith("node ")));
+        var screen = Run(Polyline);
+        Assert.Equal(4, NodeLines(screen).Length);
         Assert.Contains("(-6,-6)-(-6,6)", screen);
     }
 }

@@ -6,7 +6,6 @@ using Xunit;
 [Collection("engine")]
 public class ViewJobTests : EngineTest
 {
-    static readonly string[] Square = { "press TagNodeAdd", "click 540 300", "click 740 300", "click 740 500", "click 540 500", "click 543 296" };
 
     static string Lines(string screen) => string.Join("\n", screen.Split('\n').Where(l => l.StartsWith("line Line")));
 
@@ -16,7 +15,7 @@ public class ViewJobTests : EngineTest
     public void NewDrawingFromTheOfflineFileDialogClearsTheBoardAndResetsTheCamera()
     {
         Start();
-        Run(Square);
+        Run(Polyline);
         Assert.Contains("buttons: TagNew TagLoad TagSave TagDialogClose", Run("press TagCameraU", "press TagDialogFile"));
         var screen = Run("press TagNew");
         Assert.DoesNotContain("\nnode ", screen);
@@ -27,7 +26,7 @@ public class ViewJobTests : EngineTest
     public void QuickSaveThenQuickLoadInANewRunGivesBackTheDrawing()
     {
         Start();
-        var drawn = Lines(Run(Square));
+        var drawn = Lines(Run(Polyline));
         Assert.Contains("text TextA: save", Run("keys LeftControl+S"));
         Start();
         Assert.Equal(drawn, Lines(Run("keys LeftControl+L")));
@@ -37,7 +36,7 @@ public class ViewJobTests : EngineTest
     public void CameraButtonsWheelPinchRightDragFitAndMarqueeMoveTheView()
     {
         Start();
-        Run(Square);
+        Run(Polyline);
         Assert.Contains("X:-10\n", Run("press TagCameraL"));
         Assert.Contains("Z:-30\n", Run("press TagLBZoomIn"));
         Assert.Contains("Z:-40\n", Run("wheel -1"));
@@ -55,7 +54,7 @@ public class ViewJobTests : EngineTest
     public void DisplayAidsChangeAndAreRememberedInTheNextRun()
     {
         Start();
-        Run(Square);
+        Run(Polyline);
         var screen = Run("press TagGridOnOff", "press TagGridPitchUp", "press TagSnapOnOff", "press TagNodeShowOnOff");
         Assert.DoesNotContain("gridDot", screen);
         Assert.Contains("TextGridPitch: 2 mm", screen);

@@ -90,7 +90,6 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag => gameObject.tag;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);

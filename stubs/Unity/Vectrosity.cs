@@ -1,5 +1,5 @@
 // Stand-in for the Vectrosity line-drawing library: a line keeps its points, colours and widths
-// and records that it was drawn; drawing itself is the renderer's part.
+// and keeps them; drawing itself is the renderer's part.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -21,7 +21,6 @@ namespace Vectrosity
         public float lineWidth { get; set; }
         public List<Color32> Colors { get; private set; } = new List<Color32>();
         public List<float> Widths { get; private set; } = new List<float>();
-        public int DrawCount { get; private set; }
 
         public VectorLine(string name, List<Vector3> points, float width, LineType lineType, Joins joins = Joins.None)
         {
@@ -35,6 +34,6 @@ namespace Vectrosity
         public void SetColor(Color color) { this.color = color; Colors.Clear(); }
         public void SetColors(List<Color32> colors) => Colors = colors.ToList();
         public void SetWidths(List<float> widths) => Widths = widths.ToList();
-        public void Draw3D() => DrawCount++;
+        public void Draw3D() { }
     }
 }
