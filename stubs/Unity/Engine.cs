@@ -42,6 +42,8 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done);
             foreach (var o in pendingDestroy.ToList()) Kill(o);
             pendingDestroy.Clear();
+            objects.RemoveAll(o => o.destroyed);
+            behaviours.RemoveAll(b => b.destroyed);
             Input.EndFrame();
             Time.time += Time.deltaTime;
         }
@@ -65,8 +67,6 @@ namespace UnityEngine
                 foreach (Transform child in go.transform) Kill(child.gameObject);
                 go.transform.SetParent(null, true);
                 foreach (var c in go.components) c.destroyed = true;
-                objects.Remove(go);
-                behaviours.RemoveAll(b => b.gameObject == null);
             }
         }
 
