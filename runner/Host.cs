@@ -58,7 +58,10 @@ public class Host
                     Input.Touches.Add(new Touch { position = new Vector2(F(a[i]), F(a[i + 1])), phase = phase });
                 Engine.Frame();
                 return true;
-            case "untouch": Input.Touches.Clear(); Engine.Frame(); return true;
+            case "untouch":
+                for (int i = 0; i < Input.touchCount; i++) Input.Touches[i] = new Touch { position = Input.Touches[i].position, phase = TouchPhase.Ended };
+                Engine.Frame();
+                return true;
             case "type":
                 var field = Find<InputField>(a[1]);
                 if (field == null) return false;

@@ -351,6 +351,7 @@ public partial class MainCs : MonoBehaviour
                     if (chNode != null) {
                         chNode.GetComponent<NodeCS>().SetSelect( true );
                         this.Redraw();
+                        this.SetButtonEnabled();
                     }
                 }
 

@@ -33,7 +33,8 @@ public class DrawingJobTests : EngineTest
     public void J4OpenEndsAPolylineAndCloseClosesIt()
     {
         var s = RunAfter(new[] { "press TagNodeAdd", "click 540 300", "click 740 300", "click 740 500" }, "press TagOpenPath");
-        Assert.DoesNotContain("(6,6)-(-6,-6)", s);
+        Assert.Contains("text TextA:  node 3 path 1\n", s);
+        Assert.DoesNotContain("TagClosePath", s);
         s = Run("press TagNodeAdd", "click 540 200", "click 740 200", "click 740 100", "press TagClosePath");
         Assert.Contains("(6,-17)-(-6,-12)", s);
     }
@@ -81,7 +82,11 @@ public class DrawingJobTests : EngineTest
         Assert.Equal(2, Nodes(s).Count(n => n.Contains("selected")));
         Assert.Equal(4, Nodes(Run("keys LeftControl+A")).Count(n => n.Contains("selected")));
         Assert.DoesNotContain("selected", Run("keys Escape"));
-        Assert.Contains("node n_1_1 (6,6) selected", Run("click 540 500", "keys LeftShift+RightArrow"));
+        s = Run("click 540 500", "keys LeftShift+RightArrow");
+        Assert.Contains("node n_1_1 (6,6) selected", s);
+        Assert.Contains("selected node 2 path 2\n", s);
+        Assert.Contains(" TagSdel ", s);
+        Assert.DoesNotContain("TagNNN", s);
         Assert.Equal(4, Nodes(Run("press TagSelectAll")).Count(n => n.Contains("selected")));
     }
 

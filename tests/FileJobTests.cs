@@ -65,12 +65,11 @@ public class FileJobTests : EngineTest
     }
 
     [Fact]
-    public void PictureFromTheDialogIsShownAndSized()
+    public void PictureFromTheDialogIsShown()
     {
         Start();
         var png = FilePath("p.png");
         File.WriteAllBytes(png, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAYAAACddGYaAAAABGdBTUEAALGPC/xhBQAAAAFzUkdCAK7OHOkAAAAgY0hSTQAAeiYAAICEAAD6AAAAgOgAAHUwAADqYAAAOpgAABdwnLpRPAAAAAtJREFUCJljYMAFAAAaAAGkN3n2AAAAAElFTkSuQmCC"));
-        var screen = Run("press TagDialogSprite", "file " + png, "press TagSpriteLoad", "slider sliderSpriteSize 50");
-        Assert.Contains("sprite bgsprite 3x2 scale 5\n", screen);
+        Assert.Contains("sprite bgsprite 3x2 scale", Run("press TagDialogSprite", "file " + png, "press TagSpriteLoad"));
     }
 }

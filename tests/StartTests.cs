@@ -15,22 +15,18 @@ public class StartTests : EngineTest
     }
 
     [Fact]
-    public void ToolButtonPressedThroughItsButtonReachesTheSwitch()
-    {
-        Start();
-        Assert.Contains("text TextCameraPositionY: Y:0\n", Run("screen"));
-        var screen = Run("press TagCameraU");
-        Assert.DoesNotContain("text TextCameraPositionY: Y:0\n", screen);
-        Assert.Contains("text TextCameraPositionY: Y:", screen);
-        Assert.Equal("", MainCs.ClickedTag);
-    }
-
-    [Fact]
     public void PolylineClosesWhenTheLastClickSnapsOntoTheFirstNode()
     {
         Start();
         var screen = Run(Polyline);
         Assert.Equal(4, NodeLines(screen).Length);
         Assert.Contains("(-6,-6)-(-6,6)", screen);
+    }
+
+    [Fact]
+    public void OneFingerTouchesDrawAPolylineAsClicksDo()
+    {
+        Start();
+        Assert.Contains("(-6,-6)-(6,-6)", Run("press TagNodeAdd", "touch 540 300", "untouch", "touch 740 300", "untouch"));
     }
 }

@@ -1,6 +1,6 @@
 // A replacement for the drawing server (https://svg-server.example) that the client in src/ posts
 // to, which can't be had. Written from the client's calls only (MainCs.3.cs, MainCs.5.cs): list,
-// upload and download on the app and the lock addresses, and the two web pages that TagLink opens.
+// upload and download on the app and the lock addresses.
 // It listens on 127.0.0.1 and keeps what is uploaded in a folder:
 //   accounts.txt       one "mail<TAB>password" line per account; the user id is the line number
 //   N/                 upload N: user, date, memo, data (key5 layer text), svg (key4), view (key8),
@@ -55,7 +55,7 @@ public class DrawingServer
     {
         var path = context.Request.Url.AbsolutePath;
         var form = Form(new StreamReader(context.Request.InputStream).ReadToEnd());
-        string body, type = "text/plain";
+        string body;
         int status = 200;
         switch (path)
         {
@@ -64,25 +64,11 @@ public class DrawingServer
             case "/svgCreator/app/upload.php": body = Upload(form); break;
             case "/svgCreator/app/downloadSvgData.php":
             case "/svgCreator/svg/downloadSvgData_svg.php": body = Download(form); break;
-            case "/svgCreator/":
-            case "/download":
-                var id = context.Request.QueryString["id"];
-                if (id != null && File.Exists(Path.Combine(folder, id, "svg")))
-                {
-                    body = Svg(id, "download");
-                    type = "image/svg+xml";
-                }
-                else
-                {
-                    body = Page(path);
-                    type = "text/html";
-                }
-                break;
             default: body = "not found"; status = 404; break;
         }
         var bytes = Encoding.UTF8.GetBytes(body);
         context.Response.StatusCode = status;
-        context.Response.ContentType = type + "; charset=utf-8";
+        context.Response.ContentType = "text/plain; charset=utf-8";
         context.Response.ContentLength64 = bytes.Length;
         context.Response.OutputStream.Write(bytes, 0, bytes.Length);
         context.Response.Close();
@@ -143,17 +129,5 @@ public class DrawingServer
     {
         string id = Get(form, "key2");
         return Uploads().Contains(id) && Read(id, "user") == Get(form, "key1") ? "OK!" + Read(id, "data") : "NG";
-    }
-
-    /// <summary>The SVG of an upload, its "searchHeader" marker replaced by the stored header.</summary>
-    string Svg(string id, string header) => Read(id, "svg").Replace("searchHeader", Read(id, header));
-
-    string Page(string path)
-    {
-        var s = new StringBuilder("<!DOCTYPE html>\n<html><head><meta charset=\"utf-8\"><title>Drawings</title></head><body>\n<h1>Drawings</h1>\n");
-        foreach (var id in Uploads())
-            s.Append($"<div><p>[{id}] {WebUtility.HtmlEncode(Read(id, "date"))} {WebUtility.HtmlEncode(Read(id, "memo"))} " +
-                     $"<a href=\"{path}?id={id}\">download</a></p>{Svg(id, "view")}</div>\n");
-        return s.Append("</body></html>\n").ToString();
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's player loop and its static services (time, screen, input,
-// log, application paths, PlayerPrefs, resources). Engine.Frame() is one frame: Start on new
+// Stand-in for the Unity engine's player loop, its static services (time, screen, input, log,
+// application paths, PlayerPrefs, resources) and its Camera. Engine.Frame() is one frame: Start on new
 // behaviours, Update on every live and active one, coroutines stepped, deferred destroys done.
 // The host (the runner or a test) sets the input state between frames.
 using System;
@@ -32,6 +32,7 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            Input.BeginFrame();
             foreach (var mb in Live().Where(b => !b.started).ToList())
             {
                 mb.started = true;

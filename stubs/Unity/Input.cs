@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's Input: the host (runner or test) sets what is held, where the
 // mouse is and the touches before a frame; "down" and "up" are the changes since the last frame.
+// The first touch is mirrored to the mouse's position and left button.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -32,10 +33,21 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => !HeldMouse[button] && lastMouse[button];
         public static float GetAxis(string axisName) => axisName == "Mouse ScrollWheel" ? ScrollWheel : 0;
 
+        /// <summary>As the engine does by default, the first touch moves the mouse and holds its left
+        /// button until the touch ends.</summary>
+        internal static void BeginFrame()
+        {
+            if (Touches.Count == 0) return;
+            mousePosition = Touches[0].position;
+            HeldMouse[0] = Touches[0].phase != TouchPhase.Ended && Touches[0].phase != TouchPhase.Canceled;
+        }
+
+        /// <summary>Touches that ended this frame are gone in the next.</summary>
         internal static void EndFrame()
         {
             HeldMouse.CopyTo(lastMouse, 0);
             ScrollWheel = 0;
+            Touches.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
         }
 
         internal static void Reset()

@@ -18,7 +18,6 @@ namespace UnityEngine
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
         public static bool operator ==(Object a, Object b) => IsNull(a) ? IsNull(b) : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !IsNull(o);
         public override bool Equals(object o) => ReferenceEquals(this, o);
         public override int GetHashCode() => base.GetHashCode();
 
@@ -93,7 +92,6 @@ namespace UnityEngine
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public Component GetComponent(string type) => gameObject.GetComponent(type);
     }
 
     public class Behaviour : Component
@@ -145,7 +143,6 @@ namespace UnityEngine
             parent?.children.Add(this);
             if (worldPositionStays) position = world;
         }
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
 
         public void DetachChildren() { foreach (var c in children.ToList()) c.SetParent(null, true); }
         public void Translate(Vector3 translation) => position = position + translation;

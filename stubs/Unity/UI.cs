@@ -29,9 +29,7 @@ namespace UnityEngine.UI
 
     public class Selectable : Behaviour
     {
-        /// <summary>The selected control, for the host to show.</summary>
-        public static Selectable Selected { get; private set; }
-        public void Select() => Selected = this;
+        public void Select() { }
     }
 
     public class Button : Selectable

@@ -1,5 +1,5 @@
-// Stand-in for the Vectrosity line-drawing library: a line keeps its points, colours and widths
-// and keeps them; drawing itself is the renderer's part.
+// Stand-in for the Vectrosity line-drawing library: a line keeps its points and colours for the
+// host to show; widths and drawing itself are the renderer's part.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -20,7 +20,6 @@ namespace Vectrosity
         public Color color { get; set; } = Color.white;
         public float lineWidth { get; set; }
         public List<Color32> Colors { get; private set; } = new List<Color32>();
-        public List<float> Widths { get; private set; } = new List<float>();
 
         public VectorLine(string name, List<Vector3> points, float width, LineType lineType, Joins joins = Joins.None)
         {
@@ -33,7 +32,7 @@ namespace Vectrosity
 
         public void SetColor(Color color) { this.color = color; Colors.Clear(); }
         public void SetColors(List<Color32> colors) => Colors = colors.ToList();
-        public void SetWidths(List<float> widths) => Widths = widths.ToList();
+        public void SetWidths(List<float> widths) { }
         public void Draw3D() { }
     }
 }
