@@ -3,8 +3,7 @@
 // upload and download on the app and the lock addresses.
 // It listens on 127.0.0.1 and keeps what is uploaded in a folder:
 //   accounts.txt       one "mail<TAB>password" line per account; the user id is the line number
-//   N/                 upload N: user, date, memo, data (key5 layer text), svg (key4), view (key8),
-//                      download (key7)
+//   N/                 upload N: user, date, memo, data (key5 layer text)
 // Usage: mono DrawingServer.exe PORT FOLDER
 using System;
 using System.Collections.Generic;
@@ -120,7 +119,7 @@ public class DrawingServer
         var dir = Path.Combine(folder, (Uploads().Select(int.Parse).DefaultIfEmpty(0).Max() + 1).ToString());
         Directory.CreateDirectory(dir);
         foreach (var f in new[] { ("user", user.ToString()), ("date", DateTime.Now.ToString("yyyy-MM-dd HH:mm")), ("memo", Get(form, "key6")),
-                     ("data", Get(form, "key5")), ("svg", Get(form, "key4")), ("download", Get(form, "key7")), ("view", Get(form, "key8")) })
+                     ("data", Get(form, "key5")) })
             File.WriteAllText(Path.Combine(dir, f.Item1), f.Item2);
         return "OK";
     }
