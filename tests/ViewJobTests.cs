@@ -36,12 +36,15 @@ public class ViewJobTests : EngineTest
     public void CameraButtonsWheelPinchRightDragFitAndMarqueeMoveTheView()
     {
         Start();
+        var pinched = Run("touch 500 400 700 400", "touch 470 400 730 400", "untouch");
+        Assert.Contains("Z:-30\n", pinched);
+        Assert.Contains("text TextA:  node 0 path 0\n", pinched);
+        Run("press TagCameraInit");
         Run(Polyline);
         Assert.Contains("X:-10\n", Run("press TagCameraL"));
         Assert.Contains("Z:-30\n", Run("press TagLBZoomIn"));
-        Assert.Contains("Z:-40\n", Run("wheel -1"));
-        Assert.Contains("Z:-30\n", Run("press TagSelectRect", "touch 500 400 700 400", "touch 470 400 730 400", "untouch"));
         Assert.Contains("X:-13\n", Run("rdown 640 400", "rmove 700 400", "rup 700 400"));
+        Assert.Contains("Z:-40\n", Run("wheel -1"));
         var fit = Run("press TagCameraInit");
         Assert.Contains("X:0\n", fit);
         Assert.Contains("Z:-15\n", fit);

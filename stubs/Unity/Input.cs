@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Input: the host (runner or test) sets what is held, where the
 // mouse is and the touches before a frame; "down" and "up" are the changes since the last frame.
-// The first touch is mirrored to the mouse's position and left button.
+// The first touch is mirrored to the mouse's position; live touches hold one mouse button, as the
+// engine's touch-to-mouse simulation does: one touch the left, two the right, three the middle.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -33,13 +34,17 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => !HeldMouse[button] && lastMouse[button];
         public static float GetAxis(string axisName) => axisName == "Mouse ScrollWheel" ? ScrollWheel : 0;
 
-        /// <summary>As the engine does by default, the first touch moves the mouse and holds its left
-        /// button until the touch ends.</summary>
+        /// <summary>As the engine does by default, the first touch moves the mouse, and the live
+        /// touches hold one button until they end: one the left (0), two the right (1), three the
+        /// middle (2).</summary>
         internal static void BeginFrame()
         {
             if (Touches.Count == 0) return;
             mousePosition = Touches[0].position;
-            HeldMouse[0] = Touches[0].phase != TouchPhase.Ended && Touches[0].phase != TouchPhase.Canceled;
+            int live = Touches.FindAll(t => t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled).Count;
+            HeldMouse[0] = live == 1;
+            HeldMouse[1] = live == 2;
+            HeldMouse[2] = live == 3;
         }
 
         /// <summary>Touches that ended this frame are gone in the next.</summary>
