@@ -156,8 +156,9 @@ public class FhbArc {
         // Degrees to radians; e.g. 90 becomes π/2.
         float relativeAngle = Mathf.Abs(Mathf.PI * (angle / 180));
         float absTotalLR = Mathf.Abs(GetTotalLR());
-        // E.g. a total turn of 2.5 rad with 90 degrees gives ceil(2.5 / 1.571) = 2 pieces.
-        int divCount = Mathf.CeilToInt(absTotalLR / relativeAngle);
+        // E.g. a total turn of 2.5 rad with 90 degrees gives ceil(2.5 / 1.571) = 2 pieces; a run
+        // with no turn at all still makes one.
+        int divCount = System.Math.Max(1, Mathf.CeilToInt(absTotalLR / relativeAngle));
         int lastShortCount = positions.Count % divCount;
         if (closePath)
         {

@@ -230,8 +230,11 @@ public class FreeHandBezier
 				indexFhbArc++;
 				if (indexMax == indexFhbArc)
 				{
-					// 最終地点なら終端の挿入作業
-					horizProtect.AddPositionDirection(srcFhbArc.GetV2(indexFhbArc), srcFhbArc.GetDir(indexFhbArc));	// 終端挿入
+					// 最終地点なら終端の挿入作業 (a piece just started already holds it)
+					if (PreHoriz == false)
+					{
+						horizProtect.AddPositionDirection(srcFhbArc.GetV2(indexFhbArc), srcFhbArc.GetDir(indexFhbArc));	// 終端挿入
+					}
 					break;	// 抜けて終了
 				}
 			}

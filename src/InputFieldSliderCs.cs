@@ -83,10 +83,11 @@ public class InputFieldSliderCs : MonoBehaviour {
 	// テキストボックスが書き変わったら
 	public void OnTextValueChange()
 	{
-		// まだ空じゃなければ
-		if( "" != inputField.text )
+		// 整数として読めれば (empty text, a lone minus sign and the like keep the value)
+		int parsed;
+		if( int.TryParse( inputField.text, out parsed ) )
 		{
-			value = int.Parse(inputField.text);
+			value = parsed;
 		}
 
 		// 制限値を超えているならずらす

@@ -8,6 +8,7 @@
  * LoadHistory clears the board before reloading an entry.
  */
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -606,7 +607,7 @@ public class Layer
         }
         if (nodeFront == null)
         {
-            path.RemoveArc(nodeFront);
+            path.RemoveArc(nodeBack);
         }
 
         path.RemoveNode(node);
@@ -797,7 +798,7 @@ public class Layer
         if (path.IsArcNode(node) == true)
         {
             float radius = path.arcList[node].radius;
-            serializedData += GetKeyValueLine( PpfKey_R + pKey, radius.ToString());
+            serializedData += GetKeyValueLine( PpfKey_R + pKey, radius.ToString(CultureInfo.InvariantCulture));
         }
         if (path.IsBezierNode(node) == true)
         {
@@ -831,10 +832,10 @@ public class Layer
     {
         string value = "";
       
-        value += node.transform.position.x.ToString() + PpfKeyDelimi_4;
+        value += node.transform.position.x.ToString(CultureInfo.InvariantCulture) + PpfKeyDelimi_4;
 
         Vector2 pp = node.transform.position;
-        value += pp.y.ToString();
+        value += pp.y.ToString(CultureInfo.InvariantCulture);
 
         return value;
     }
@@ -868,8 +869,8 @@ public class Layer
         if (pathData != "")
         {
             ret  = ReloadPath("0", GetPathList(pathData), setPosition, basePath);
+            ret.IsConcat = false;
         }
-        ret.IsConcat = false;
         return ret;
     }
 
@@ -940,7 +941,7 @@ public class Layer
         foreach (KeyValuePair<GameObject, string> hp in arcData) //R
         {
             GameObject node = hp.Key;
-            float value = float.Parse(dict[hp.Value]);
+            float value = float.Parse(dict[hp.Value], CultureInfo.InvariantCulture);
             node.GetComponent<NodeCS>().Path.AddArc(node, value);
            
         }
@@ -979,8 +980,8 @@ public class Layer
     {
         string[] values = value.Split(PpfKeyDelimi_4);
         Vector3 ret = new Vector3(
-            float.Parse(values[0]) + pastePosition.x,
-            float.Parse(values[1]) + pastePosition.y,
+            float.Parse(values[0], CultureInfo.InvariantCulture) + pastePosition.x,
+            float.Parse(values[1], CultureInfo.InvariantCulture) + pastePosition.y,
             0);
         return ret;
     }
@@ -1005,8 +1006,8 @@ public class Layer
                 this.loadFromText(pathHistoryText);
             }
         }
-        // Remembers which entry is on screen, so the next saveHistory can drop the entries after
-        // it.
+        // Remembers the text of the entry on screen; the next saveHistory drops the entries after
+        // historyIndex.
         currentBoardHistoryCs = pathHistoryText;
 
         return (pathHistoryText == "") ? false : true;
@@ -1018,10 +1019,9 @@ public class Layer
     /// </summary>
     public void saveHistory()
     {
-        if (currentBoardHistoryCs != "")
-        {
-            this.removeHistory(currentBoardHistoryCs);
-        }
+        // Entries after the one on screen are redo steps, which a new entry replaces; this also
+        // holds on the blank first entry, whose text can't be told from other blank entries.
+        this.historyList.RemoveRange(this.historyIndex + 1, this.historyList.Count - 1 - this.historyIndex);
         currentBoardHistoryCs = "";
         // The text is taken before paths with fewer than two nodes are removed, so such paths are
         // still in the saved entry.

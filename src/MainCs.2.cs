@@ -184,7 +184,7 @@ public partial class MainCs : MonoBehaviour {
         // GetString with no default returns an empty string, so both fields start blank when no
         // account has been saved.
         inputMail.text = PlayerPrefs.GetString(PpfKey_UserMail);
-        inputPass.text = PlayerPrefs.GetString(PpfKey_UserPass);
+        inputPass.text = GetSavedPass();
 
         // オプションパネル
         // やり直しオプションパネル

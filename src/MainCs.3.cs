@@ -69,11 +69,11 @@ public partial class MainCs : MonoBehaviour
                             err = true;
                         } else if (textArr[0].Equals("memo_1")){
                             // "memo_1" gives a fixed limit of 20. Any other first field is read as
-                            // the limit itself, and a first field that is not a whole number makes
-                            // int.Parse throw.
+                            // the limit itself, and a first field that is not a whole number (a
+                            // server error text) gives a limit of 0, so uploading is refused.
                             this.UploadLimit = 20;
                         } else {
-                            this.UploadLimit = int.Parse(textArr[0]);
+                            int.TryParse(textArr[0], out this.UploadLimit);
                         }
                         // The list is rebuilt from scratch on every response, so entries from an
                         // earlier response never remain.
@@ -243,9 +243,8 @@ public partial class MainCs : MonoBehaviour
                     this.shortCutKey = false;
                 }
                 // Ctrl+V reads back whatever copyData.txt holds, including data from an earlier
-                // session. Before anything is copied the file does not exist, and File.ReadLines
-                // throws.
-                if (Input.GetKey(KeyCode.V))
+                // session. Before anything is copied the file does not exist, and nothing happens.
+                if (Input.GetKey(KeyCode.V) && File.Exists(Application.persistentDataPath + "/copyData.txt"))
                 {
                     Vector3 v3Mouse = Input.mousePosition;
                     Debug.Log(v3Mouse.x);
@@ -1387,9 +1386,9 @@ public partial class MainCs : MonoBehaviour
                     // 入力したアカウント、パスワード取得
                     // ファイルリスト表示
                     PlayerPrefs.SetString(MainCs.PpfKey_UserMail, this.inputMail.text);
-                    // Mail and password are stored in PlayerPrefs. Upload reads them from there,
-                    // not from the input fields.
-                    PlayerPrefs.SetString(MainCs.PpfKey_UserPass, this.inputPass.text);
+                    // Mail and password are stored in PlayerPrefs, the password encrypted. Upload
+                    // reads them from there, not from the input fields.
+                    MainCs.SavePass(this.inputPass.text);
                     PlayerPrefs.Save();
                     this.HideAllDialog();
                     this.ExecuteDowLoadList(false);
@@ -1446,7 +1445,7 @@ public partial class MainCs : MonoBehaviour
 
                     Dictionary<string, string> dic = new Dictionary<string, string>();
                     dic.Add("key1", PlayerPrefs.GetString(MainCs.PpfKey_UserMail));
-                    dic.Add("key2", PlayerPrefs.GetString(MainCs.PpfKey_UserPass));
+                    dic.Add("key2", MainCs.GetSavedPass());
                     dic.Add("key3", MainCs.appVersion);
                     dic.Add("key4", svgCs.GetSVG());
                     dic.Add("key5", this.layer.GetSerializeData());

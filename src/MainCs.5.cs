@@ -12,6 +12,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,6 +24,28 @@ using UnityEngine.Networking;
 
 public partial class MainCs : MonoBehaviour
 {
+    /// <summary>
+    /// The password is kept in PlayerPrefs encrypted for the current user (DPAPI), not as plain
+    /// text. A value saved as plain text before, which does not decrypt, is read as it stands.
+    /// </summary>
+    static string GetSavedPass()
+    {
+        string saved = PlayerPrefs.GetString(PpfKey_UserPass);
+        try
+        {
+            return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(saved), null, DataProtectionScope.CurrentUser));
+        }
+        catch (Exception)
+        {
+            return saved;
+        }
+    }
+
+    static void SavePass(string pass)
+    {
+        PlayerPrefs.SetString(PpfKey_UserPass, Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(pass), null, DataProtectionScope.CurrentUser)));
+    }
+
     void ExecuteDowLoadList(Boolean isInsert)
     {
         // 読込モードを保存
@@ -32,7 +56,7 @@ public partial class MainCs : MonoBehaviour
         // The values stored under the user mail and password preference keys, plus the app
         // version, go as form fields key1 to key3.
         fieldValues.Add("key1", PlayerPrefs.GetString(PpfKey_UserMail));
-        fieldValues.Add("key2", PlayerPrefs.GetString(PpfKey_UserPass));
+        fieldValues.Add("key2", GetSavedPass());
         fieldValues.Add("key3", appVersion);
         // The same fields go to one of two list addresses, chosen by the Unlock flag.
         if (Unlock)

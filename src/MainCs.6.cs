@@ -51,11 +51,9 @@ public partial class MainCs : MonoBehaviour
         string tmp = dentLength.ToString("0.000");
         PlayerPrefs.SetString(PpfKey_DentLength, tmp);
         textDentLength.text = tmp;
-        SetEnabled(TagDentLength1D, dentLength < maxEraseDent + 1.0m);
-        SetEnabled(TagDentLength2D, dentLength < maxEraseDent + 1.0m);
-        SetEnabled(TagDentLength3D, dentLength < maxEraseDent + 1.0m);
-        // These calls target the same three tags as the calls just above and run after them, so
-        // they decide those buttons' final visibility.
+        SetEnabled(TagDentLength1U, dentLength < maxEraseDent + 1.0m);
+        SetEnabled(TagDentLength2U, dentLength < maxEraseDent + 1.0m);
+        SetEnabled(TagDentLength3U, dentLength < maxEraseDent + 1.0m);
         SetEnabled(TagDentLength1D, 0.0m < dentLength);
         SetEnabled(TagDentLength2D, 0.0m < dentLength);
         SetEnabled(TagDentLength3D, 0.0m < dentLength);
@@ -65,9 +63,9 @@ public partial class MainCs : MonoBehaviour
         PlayerPrefs.SetString(PpfKey_DentDepth, tmp);
         PlayerPrefs.Save();
         textDentDepth.text = tmp;
-        SetEnabled(TagDentDepth1D, dentDepth < maxEraseDent + 1.0m);
-        SetEnabled(TagDentDepth2D, dentDepth < maxEraseDent + 1.0m);
-        SetEnabled(TagDentDepth3D, dentDepth < maxEraseDent + 1.0m);
+        SetEnabled(TagDentDepth1U, dentDepth < maxEraseDent + 1.0m);
+        SetEnabled(TagDentDepth2U, dentDepth < maxEraseDent + 1.0m);
+        SetEnabled(TagDentDepth3U, dentDepth < maxEraseDent + 1.0m);
         SetEnabled(TagDentDepth1D, 0.0m < dentDepth);
         SetEnabled(TagDentDepth2D, 0.0m < dentDepth);
         SetEnabled(TagDentDepth3D, 0.0m < dentDepth);

@@ -433,18 +433,18 @@ public partial class MainCs : MonoBehaviour {
   private void testMain() {
     List<Vector2> balloon = new List<Vector2>();
 
-    balloon.Append(new Vector2(3.175f, 0.725f));
-    balloon.Append(new Vector2(3.025f, 0.625f));
-    balloon.Append(new Vector2(2.800f, 0.550f));
-    balloon.Append(new Vector2(2.550f, 0.375f));
-    balloon.Append(new Vector2(2.225f, 0.250f));
-    balloon.Append(new Vector2(2.000f, 0.175f));
-    balloon.Append(new Vector2(1.750f, 0.000f));
-    balloon.Append(new Vector2(1.200f, 0.000f));
-    balloon.Append(new Vector2(0.750f, 0.125f));
-    balloon.Append(new Vector2(0.400f, 0.350f));
-    balloon.Append(new Vector2(0.200f, 0.375f));
-    balloon.Append(new Vector2(0.000f, 0.475f));
+    balloon.Add(new Vector2(3.175f, 0.725f));
+    balloon.Add(new Vector2(3.025f, 0.625f));
+    balloon.Add(new Vector2(2.800f, 0.550f));
+    balloon.Add(new Vector2(2.550f, 0.375f));
+    balloon.Add(new Vector2(2.225f, 0.250f));
+    balloon.Add(new Vector2(2.000f, 0.175f));
+    balloon.Add(new Vector2(1.750f, 0.000f));
+    balloon.Add(new Vector2(1.200f, 0.000f));
+    balloon.Add(new Vector2(0.750f, 0.125f));
+    balloon.Add(new Vector2(0.400f, 0.350f));
+    balloon.Add(new Vector2(0.200f, 0.375f));
+    balloon.Add(new Vector2(0.000f, 0.475f));
 
     PathCS path = layer.AddPath();
 

@@ -571,11 +571,11 @@ public class PathCS
             {
                 nodes.Add(node);
             }
-            // Handle nodes are gathered from the path that the node's NodeCS reports as Path, and
-            // only its selected nodes are added.
+            // Handle nodes are gathered from the curve's handle path, and only its selected nodes
+            // are added.
             if (IsBezierNode(node))
             {
-                nodes.AddRange(node.GetComponent<NodeCS>().Path.GetSelectedNodes());
+                nodes.AddRange(GetHandle(node).GetSelectedNodes());
             }
 
         }

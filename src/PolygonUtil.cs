@@ -369,6 +369,17 @@ public class PolygonUtil
                                         }
                                     }
 
+                                    // A triangle inside a hole (a three-point hole's own edges) is
+                                    // no part of the plate.
+                                    var triangleCenter = (tmpPolygon[0] + tmpPolygon[1] + tmpPolygon[2]) / 3;
+                                    foreach (var path in innerPaths)
+                                    {
+                                        if (ComCs.IsPointInPolygon(triangleCenter, path))
+                                        {
+                                            addFlag = false;
+                                        }
+                                    }
+
                                     if (addFlag) returnList.Add(newPoints);
                                 }
                             }

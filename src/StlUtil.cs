@@ -4,6 +4,7 @@
  * other methods read, so it must run before the parameterless overloads.
  */
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class StlUtil
@@ -86,9 +87,9 @@ public class StlUtil
         var z = position.z;
 
         var ret = "      vertex" + " " +
-                x.ToString() + " " +
-                y.ToString() + " " +
-                z.ToString();
+                x.ToString(CultureInfo.InvariantCulture) + " " +
+                y.ToString(CultureInfo.InvariantCulture) + " " +
+                z.ToString(CultureInfo.InvariantCulture);
 
         return ret;
     }
@@ -100,7 +101,7 @@ public class StlUtil
             polygonUtil.Vertices[triangle[1]],
             polygonUtil.Vertices[triangle[2]]);
 
-        var ret = "  facet normal " + vector.x.ToString() + " " + vector.y.ToString() + " " + vector.z.ToString();
+        var ret = "  facet normal " + vector.x.ToString(CultureInfo.InvariantCulture) + " " + vector.y.ToString(CultureInfo.InvariantCulture) + " " + vector.z.ToString(CultureInfo.InvariantCulture);
 
         return ret;
     }

@@ -7,6 +7,7 @@
  * zero.
  */
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -135,12 +136,12 @@ public class SvgCs
     public string GetViewFileHeader()
     {
         int m = -4;
-        var width = longEdge.ToString();
-        var height = longEdge.ToString();
+        var width = longEdge.ToString(CultureInfo.InvariantCulture);
+        var height = longEdge.ToString(CultureInfo.InvariantCulture);
         var viewX = m.ToString();
         var viewY = m.ToString();
-        var viewW = (longEdge + m * -2).ToString();
-        var viewH = (longEdge + m * -2).ToString();
+        var viewW = (longEdge + m * -2).ToString(CultureInfo.InvariantCulture);
+        var viewH = (longEdge + m * -2).ToString(CultureInfo.InvariantCulture);
         return
             "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"" + width + "mm\" height=\"" + height + "mm\"" +
             " viewBox=\"" + viewY + " " + viewX + " " + viewW + " " + viewH + "\"" +
@@ -242,7 +243,7 @@ public class SvgCs
                 // LR.
                 if (path.arcList.ContainsKey(n))
                 {
-                    var radius = path.arcList[n].radius.ToString("0.000");
+                    var radius = path.arcList[n].radius.ToString("0.000", CultureInfo.InvariantCulture);
                     var LR = path.arcList[n].LR > 0 ? "1" : "0";
                     var begin = GetVectorString(path.arcList[n].Begin);
                     var end = GetVectorString(path.arcList[n].End);
@@ -294,8 +295,8 @@ public class SvgCs
     /// </summary>
     string GetVectorString(Vector3 v)
     {
-        var x = (v.x + marginX + startX).ToString("0.000");
-        var y = (-v.y + marginY + startY).ToString("0.000");
+        var x = (v.x + marginX + startX).ToString("0.000", CultureInfo.InvariantCulture);
+        var y = (-v.y + marginY + startY).ToString("0.000", CultureInfo.InvariantCulture);
         return (x + "," + y);
     }
 }

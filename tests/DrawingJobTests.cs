@@ -124,6 +124,12 @@ public class DrawingJobTests : EngineTest
         var s = RunAfter(TwoOpenPaths, "click 540 300", "press TagRemoveNodes");
         Assert.Contains("text TextA:  node 2 path 1", s);
         Assert.Contains("text TextA:  node 0 path 0", Run("click 540 500", "keys Delete"));
+        // Deleting the first node of an open path takes the rounded corner off the new first node,
+        // so closing the path again gives a sharp corner there.
+        s = RunAfter(new[] { "press TagNodeAdd", "click 540 300", "click 740 300", "click 740 500", "click 540 500", "press TagOpenPath",
+            "press TagSelectAll", "press TagDialogArc", "press TagArc1U", "press TagArcCommit", "press TagSelectRect", "click 300 700" },
+            "click 540 300", "keys Delete", "press TagSelectAll", "press TagClosePath");
+        Assert.Contains("(6,4)-(6,-6) (6,-6)-(-6,6)", s);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -62,6 +63,32 @@ public class FileJobTests : EngineTest
         Assert.Contains("vertex 6 6 -1\r\n", text);
         Assert.Contains("(-6,6)-(6,6)", screen);
         Assert.Contains("(-2,2)-(2,2)", screen);
+        // A three-point hole is cut too: 14 side, 7 front and 7 back facets.
+        Start();
+        Run(Square);
+        Run("press TagNodeAdd", "click 600 360", "click 690 360", "click 640 440", "click 602 358");
+        stl = FilePath("t.stl");
+        Run("press TagSelectRect", "down 500 250", "move 800 550", "up 800 550", "file " + stl, "keys LeftShift+LeftControl+S");
+        Assert.Equal(28, File.ReadAllText(stl).Split(new[] { "endfacet" }, StringSplitOptions.None).Length - 1);
+    }
+
+    [Fact]
+    public void UnderACommaLocaleTheFilesKeepTheirPoints()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Start();
+            Run("press TagSnapOnOff", "press TagNodeAdd", "click 600 360", "click 695 362", "click 640 445", "press TagClosePath");
+            Assert.Contains("node n_0_1 (3.175,-2.2)", Run("keys LeftControl+S", "press TagDialogFile", "press TagNew", "keys LeftControl+L"));
+            var svg = FilePath("d.svg");
+            var stl = FilePath("d.stl");
+            Run("press TagSelectAll", "file " + stl, "keys LeftShift+LeftControl+S", "press TagDialogFile", "file " + svg, "press TagSave");
+            Assert.Contains("L5.475,4.800\r\n", File.ReadAllText(svg));
+            Assert.Contains("vertex 2.7375 -2.35 -1\r\n", File.ReadAllText(stl));
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]

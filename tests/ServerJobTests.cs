@@ -46,6 +46,7 @@ public class ServerJobTests : EngineTest
     {
         Assert.DoesNotContain("incorrect", Run(Login));
         Assert.Equal("a@b.c", PlayerPrefs.GetString("UserMail"));
+        Assert.NotEqual("pw", PlayerPrefs.GetString("UserPass"));
         Assert.Contains("ID or password is incorrect", Run("press TagIdPwShow", "type inputFieldPass wrong", "press TagIdPwCommit", "wait"));
         Assert.DoesNotContain("TagIdPwCommit", Run("press TagIdPwShow", "press TagDialogXOpt1"));
     }
@@ -87,6 +88,19 @@ public class ServerJobTests : EngineTest
         try { Run(Login.Concat(new[] { "press TagLink", "press TagDialogClose", "keys LeftShift+LeftControl+U", "press TagInsert", "wait", "press TagLink" }).ToArray()); }
         finally { Console.SetOut(console); }
         Assert.Equal("OpenURL https://svg-server.example/svgCreator/\nOpenURL https://svg-server.example/download\n", opened.ToString().Replace("scU\n", ""));
+    }
+
+    [Fact]
+    public void AListThatIsAnErrorTextLeavesTheEditorWorking()
+    {
+        server.Stop();
+        var errorServer = new HttpListener();
+        errorServer.Prefixes.Add(Environment.GetEnvironmentVariable("WEB_ORIGIN_MAP").Split('=')[1] + "/");
+        errorServer.Start();
+        errorServer.BeginGetContext(r => errorServer.EndGetContext(r).Response.Close(System.Text.Encoding.UTF8.GetBytes("Fatal error"), false), null);
+        try { Run("keys LeftShift+LeftControl+U", "press TagDialogFile", "wait", "frames 2"); }
+        finally { errorServer.Close(); }
+        Assert.Contains("selected node 1 path 1", Run("press TagDialogClose", "press TagNodeAdd", "click 600 360"));
     }
 
     [Fact]

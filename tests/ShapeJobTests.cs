@@ -147,6 +147,9 @@ public class ShapeJobTests : EngineTest
     {
         Start();
         Draw(Square);
+        // Before anything is copied there is nothing to paste, and the selection stays.
+        Assert.Contains("node n_0_0 (-6,6) selected", Run("keys LeftControl+V"));
+        Assert.DoesNotContain(Debug.Messages, m => m.StartsWith("Exception"));
         Run("keys LeftControl+C");
         Assert.Contains("N_0_2@6,-6|", File.ReadAllText(Path.Combine(DataDir, "copyData.txt")));
         var screen = Run("move 900 600", "keys LeftControl+V");
@@ -217,5 +220,9 @@ public class ShapeJobTests : EngineTest
         Assert.Contains("(-6,6)-(6,6)", Run("keys LeftControl+Z", "keys LeftControl+Z"));
         Assert.Contains("(-5,6)-(7,6)", Run("keys LeftControl+Y"));
         Assert.Contains("(-5,5)-(7,5)", Run("press TagSelectAll", "press TagMoveD", "press TagRedo"));
+        // Back on the blank first entry, a new drawing drops the redo steps.
+        Run("press TagUndo", "press TagUndo", "press TagUndo");
+        Draw(Square);
+        Assert.Contains("text TextA:  node 0 path 0", Run("press TagUndo"));
     }
 }
