@@ -1,6 +1,6 @@
 // A replacement for the drawing server (https://svg-server.example) that the client in src/ posts
-// to, which can't be had. Written from the client's calls only (MainCs.3.cs, MainCs.5.cs): list,
-// upload and download on the app and the lock addresses.
+// to, which can't be had. Written from the client's calls only (MainCs.Update.cs,
+// MainCs.DrawingDialogs.cs): list, upload and download on the app and the lock addresses.
 // It listens on 127.0.0.1 and keeps what is uploaded in a folder:
 //   accounts.txt       one "mail<TAB>password" line per account; the user id is the line number
 //   N/                 upload N: user, date, memo, data (key5 layer text)
