@@ -464,13 +464,13 @@ public partial class MainCs : MonoBehaviour
                 // メイン 左３
                 //グリッド長き削除
                 case MainCs.TagGridPitchDown:
-                    // new Decimal(10, 0, 0, false, 1) is 10 with one decimal place, i.e. 1.0, so
-                    // each press changes the grid pitch by exactly 1.0 with no float rounding.
-                    this.SetGridPitchValue(gridPitch - new Decimal(10, 0, 0, false, 1));
+                    // GridPitchMoveRate2 is the decimal 1.0, so each press changes the grid pitch by
+                    // exactly 1.0 with no float rounding.
+                    this.SetGridPitchValue(gridPitch - GridPitchMoveRate2);
                     break;
                 //グリッド長き増やす
                 case MainCs.TagGridPitchUp:
-                    this.SetGridPitchValue(gridPitch + new Decimal(10, 0, 0, false, 1));
+                    this.SetGridPitchValue(gridPitch + GridPitchMoveRate2);
                     break;
 
                 // 左4
@@ -654,7 +654,7 @@ public partial class MainCs : MonoBehaviour
                         this.SetEnabled(MainCs.TagCopyPasteLeft, false);
                         this.SetEnabled(MainCs.TagCopyPasteRight, false);
                     }
-                    // The spacing steps are 1.0 and 0.1 (Decimals with scale 1) and keyMoveMin.
+                    // The spacing steps are 1.0 and 0.1 (decimals with one decimal place) and keyMoveMin.
                     // They stay available even when no copy would fit.
                     this.SetEnabled(MainCs.TagCopyPasteRate1U, true);
                     this.SetEnabled(MainCs.TagCopyPasteRate1D, true);
@@ -710,16 +710,16 @@ public partial class MainCs : MonoBehaviour
                     break;
 
                 case MainCs.TagCopyPasteRate1U:
-                    this.SetCopyPasteRateValue(copyPasteRate + new Decimal(10, 0, 0, false, 1));
+                    this.SetCopyPasteRateValue(copyPasteRate + 1.0m);
                     break;
                 case MainCs.TagCopyPasteRate1D:
-                    this.SetCopyPasteRateValue(copyPasteRate - new Decimal(10, 0, 0, false, 1));
+                    this.SetCopyPasteRateValue(copyPasteRate - 1.0m);
                     break;
                 case MainCs.TagCopyPasteRate2U:
-                    this.SetCopyPasteRateValue(copyPasteRate + new Decimal(1, 0, 0, false, 1));
+                    this.SetCopyPasteRateValue(copyPasteRate + 0.1m);
                     break;
                 case MainCs.TagCopyPasteRate2D:
-                    this.SetCopyPasteRateValue(copyPasteRate - new Decimal(1, 0, 0, false, 1));
+                    this.SetCopyPasteRateValue(copyPasteRate - 0.1m);
                     break;
                 case MainCs.TagCopyPasteRate3U:
                     this.SetCopyPasteRateValue(copyPasteRate + keyMoveMin);
@@ -830,27 +830,27 @@ public partial class MainCs : MonoBehaviour
                     this.EditRotateAngle(-(float)this.rotateAngle);
                     break;
 
-                // The rotate step buttons change the step by 10.0, 1.0 or 0.1 (Decimals 100, 10
-                // and 1 with one decimal place).
+                // The rotate step buttons change the step by 10.0, 1.0 or 0.1 (rotateRate1,
+                // rotateRate2 and rotateRate3).
                 case MainCs.TagRotateRate1U:
-                    this.SetRotateRateValue(this.rotateAngle + new Decimal(100, 0, 0, false, 1));
+                    this.SetRotateRateValue(this.rotateAngle + rotateRate1);
                     break;
                 case MainCs.TagRotateRate1D:
-                    this.SetRotateRateValue(this.rotateAngle - new Decimal(100, 0, 0, false, 1));
+                    this.SetRotateRateValue(this.rotateAngle - rotateRate1);
                     break;
 
                 case MainCs.TagRotateRate2U:
-                    this.SetRotateRateValue(this.rotateAngle + new Decimal(10, 0, 0, false, 1));
+                    this.SetRotateRateValue(this.rotateAngle + rotateRate2);
                     break;
                 case MainCs.TagRotateRate2D:
-                    this.SetRotateRateValue(this.rotateAngle - new Decimal(10, 0, 0, false, 1));
+                    this.SetRotateRateValue(this.rotateAngle - rotateRate2);
                     break;
 
                 case MainCs.TagRotateRate3U:
-                    this.SetRotateRateValue(this.rotateAngle + new Decimal(1, 0, 0, false, 1));
+                    this.SetRotateRateValue(this.rotateAngle + rotateRate3);
                     break;
                 case MainCs.TagRotateRate3D:
-                    this.SetRotateRateValue(this.rotateAngle - new Decimal(1, 0, 0, false, 1));
+                    this.SetRotateRateValue(this.rotateAngle - rotateRate3);
                     break;
 
                 case MainCs.TagRotateCancel:
@@ -1003,12 +1003,12 @@ public partial class MainCs : MonoBehaviour
                             }
                         }
 						
-						// The ±1.00 buttons (Decimal 100 with scale 2) are enabled only when the
+						// The ±1.00 buttons (arcRRate1) are enabled only when the
 						// maximum is above 1.00. The ±0.10 and ±0.01 buttons are always enabled.
 						this.textArcMax.text = " (MAX : " + this.maxArcValue.ToString("0.00") + ")";
                         this.SetArcValue(this.arcRadius);
-                        this.SetEnabled(TagArc1U, new Decimal(100, 0, 0, false, 2) < this.maxArcValue );
-                        this.SetEnabled(TagArc1D, new Decimal(100, 0, 0, false, 2) < this.maxArcValue );
+                        this.SetEnabled(TagArc1U, arcRRate1 < this.maxArcValue );
+                        this.SetEnabled(TagArc1D, arcRRate1 < this.maxArcValue );
                         this.SetEnabled(TagArcCommit, true );
                         this.SetEnabled(TagArc2U, true );
                         this.SetEnabled(TagArc2D, true );
@@ -1024,22 +1024,22 @@ public partial class MainCs : MonoBehaviour
                     this.SetNormalMode();
                     break;
                 case MainCs.TagArc1U:
-                    this.SetArcValue(arcRadius + new Decimal(100, 0, 0, false, 2));
+                    this.SetArcValue(arcRadius + arcRRate1);
                     break;
                 case MainCs.TagArc1D:
-                    this.SetArcValue(arcRadius - new Decimal(100, 0, 0, false, 2));
+                    this.SetArcValue(arcRadius - arcRRate1);
                     break;
                 case MainCs.TagArc2U:
-                    this.SetArcValue(arcRadius + new Decimal(10, 0, 0, false, 2));
+                    this.SetArcValue(arcRadius + arcRRate2);
                     break;
                 case MainCs.TagArc2D:
-                    this.SetArcValue(arcRadius - new Decimal(10, 0, 0, false, 2));
+                    this.SetArcValue(arcRadius - arcRRate2);
                     break;
                 case MainCs.TagArc3U:
-                    this.SetArcValue(arcRadius + new Decimal(1, 0, 0, false, 2));
+                    this.SetArcValue(arcRadius + arcRRate3);
                     break;
                 case MainCs.TagArc3D:
-                    this.SetArcValue(arcRadius - new Decimal(1, 0, 0, false, 2));
+                    this.SetArcValue(arcRadius - arcRRate3);
                     break;
                 case MainCs.TagArcCommit:
                     
@@ -1331,8 +1331,8 @@ public partial class MainCs : MonoBehaviour
                 // At 10 or more the move rate rises by 10.0, below 10 by 1. So 9 goes to 10 and 10
                 // goes to 20.
                 case MainCs.TagMoveRate0U:
-                    if( new Decimal(10) <= this.keyMoveRate ){
-                        SetMoveRateValue(this.keyMoveRate + new Decimal(100, 0, 0, false, 1));
+                    if( keyMoveMoveRate0 <= this.keyMoveRate ){
+                        SetMoveRateValue(this.keyMoveRate + keyMoveMoveRate0);
                     }else{
                         SetMoveRateValue(this.keyMoveRate + Decimal.One);
                     }
@@ -1340,25 +1340,25 @@ public partial class MainCs : MonoBehaviour
                 case MainCs.TagMoveRate0D:
                     // Down uses a strict comparison, so 20 falls to 10 and 10 falls to 9. Up and
                     // down therefore undo each other at the 10 boundary.
-                    if(new Decimal(10) < this.keyMoveRate){
-                        SetMoveRateValue(this.keyMoveRate - new Decimal(100, 0, 0, false, 1));
+                    if(keyMoveMoveRate0 < this.keyMoveRate){
+                        SetMoveRateValue(this.keyMoveRate - keyMoveMoveRate0);
                     }else{
                         SetMoveRateValue(this.keyMoveRate - Decimal.One);
                     }
                 break;
-                // Fine steps for the move rate are 1.0, 0.1 and keyMoveMin (Decimals 10 and 1 with
-                // one decimal place).
+                // Fine steps for the move rate are 1.0, 0.1 and keyMoveMin (keyMoveMoveRate1 and
+                // keyMoveMoveRate2).
                 case MainCs.TagMoveRate1U:
-                    SetMoveRateValue(this.keyMoveRate + new Decimal(10, 0, 0, false, 1));
+                    SetMoveRateValue(this.keyMoveRate + keyMoveMoveRate1);
                 break;
                 case MainCs.TagMoveRate1D:
-                    SetMoveRateValue(this.keyMoveRate - new Decimal(10, 0, 0, false, 1));
+                    SetMoveRateValue(this.keyMoveRate - keyMoveMoveRate1);
                 break;
                 case MainCs.TagMoveRate2U:
-                    SetMoveRateValue(this.keyMoveRate + new Decimal(1, 0, 0, false, 1));
+                    SetMoveRateValue(this.keyMoveRate + keyMoveMoveRate2);
                 break;
                 case MainCs.TagMoveRate2D:
-                    SetMoveRateValue(this.keyMoveRate - new Decimal(1, 0, 0, false, 1));
+                    SetMoveRateValue(this.keyMoveRate - keyMoveMoveRate2);
                 break;
                 case MainCs.TagMoveRate3U:
                     SetMoveRateValue(this.keyMoveRate + keyMoveMin);
@@ -1734,18 +1734,18 @@ public partial class MainCs : MonoBehaviour
                     this.nodeShowOn = this.denNodeShowOn;
                     this.SetNormalMode();
                     break;
-                // Erase length steps are 1.0 and 0.1 (Decimals 10 and 1 with one decimal place).
+                // Erase length steps are 1.0 and 0.1 (eraseDentRate1 and eraseDentRate2).
                 case MainCs.TagErase1U:
-                    this.SetEraseValue(this.eraseLength + new Decimal(10, 0, 0, false, 1));
+                    this.SetEraseValue(this.eraseLength + eraseDentRate1);
                     break;
                 case MainCs.TagErase1D:
-                    this.SetEraseValue(this.eraseLength - new Decimal(10, 0, 0, false, 1));
+                    this.SetEraseValue(this.eraseLength - eraseDentRate1);
                     break;
                 case MainCs.TagErase2U:
-                    this.SetEraseValue(this.eraseLength + new Decimal(1, 0, 0, false, 1));
+                    this.SetEraseValue(this.eraseLength + eraseDentRate2);
                     break;
                 case MainCs.TagErase2D:
-                    this.SetEraseValue(this.eraseLength - new Decimal(1, 0, 0, false, 1));
+                    this.SetEraseValue(this.eraseLength - eraseDentRate2);
                     break;
                 case MainCs.TagEraseCommit:
                     //選択状態が変わるとブッキング値が変わるので編集前に戻す
@@ -1774,8 +1774,8 @@ public partial class MainCs : MonoBehaviour
                     {
                         path.SetSelectNode(node,true);
                     }
-                    // Dent length and depth steps are 1.0, 0.1 and 0.025 (Decimal 25 with three
-                    // decimal places).
+                    // Dent length and depth steps are 1.0, 0.1 and 0.025 (eraseDentRate1, eraseDentRate2 and
+                    // eraseDentRate3).
                     this.SetDentValue(this.dentLength, this.dentDepth);
                     this.SetPanelMode(Panel_TL3, Panel_TR2);
                     break;
@@ -1788,41 +1788,41 @@ public partial class MainCs : MonoBehaviour
                     this.SetNormalMode();
                     break;
                 case MainCs.TagDentLength1U:
-                    this.SetDentValue(this.dentLength + new Decimal(10, 0, 0, false, 1), this.dentDepth);
+                    this.SetDentValue(this.dentLength + eraseDentRate1, this.dentDepth);
                     break;
                 case MainCs.TagDentLength1D:
-                    this.SetDentValue(this.dentLength - new Decimal(10, 0, 0, false, 1), this.dentDepth);
+                    this.SetDentValue(this.dentLength - eraseDentRate1, this.dentDepth);
                     break;
                 case MainCs.TagDentLength2U:
-                    this.SetDentValue(this.dentLength + new Decimal(1, 0, 0, false, 1), this.dentDepth);
+                    this.SetDentValue(this.dentLength + eraseDentRate2, this.dentDepth);
                     break;
                 case MainCs.TagDentLength2D:
-                    this.SetDentValue(this.dentLength - new Decimal(1, 0, 0, false, 1), this.dentDepth);
+                    this.SetDentValue(this.dentLength - eraseDentRate2, this.dentDepth);
                     break;
                 case MainCs.TagDentLength3U:
-                    this.SetDentValue(this.dentLength + new Decimal(25, 0, 0, false, 3), this.dentDepth);
+                    this.SetDentValue(this.dentLength + eraseDentRate3, this.dentDepth);
                     break;
                 case MainCs.TagDentLength3D:
-                    this.SetDentValue(this.dentLength - new Decimal(25, 0, 0, false, 3), this.dentDepth);
+                    this.SetDentValue(this.dentLength - eraseDentRate3, this.dentDepth);
                     break;
 
                 case MainCs.TagDentDepth1U:
-                    this.SetDentValue(this.dentLength, this.dentDepth + new Decimal(10, 0, 0, false, 1));
+                    this.SetDentValue(this.dentLength, this.dentDepth + eraseDentRate1);
                     break;
                 case MainCs.TagDentDepth1D:
-                    this.SetDentValue(this.dentLength, this.dentDepth - new Decimal(10, 0, 0, false, 1));
+                    this.SetDentValue(this.dentLength, this.dentDepth - eraseDentRate1);
                     break;
                 case MainCs.TagDentDepth2U:
-                    this.SetDentValue(this.dentLength, this.dentDepth + new Decimal(1, 0, 0, false, 1));
+                    this.SetDentValue(this.dentLength, this.dentDepth + eraseDentRate2);
                     break;
                 case MainCs.TagDentDepth2D:
-                    this.SetDentValue(this.dentLength, this.dentDepth - new Decimal(1, 0, 0, false, 1));
+                    this.SetDentValue(this.dentLength, this.dentDepth - eraseDentRate2);
                     break;
                 case MainCs.TagDentDepth3U:
-                    this.SetDentValue(this.dentLength, this.dentDepth + new Decimal(25, 0, 0, false, 3));
+                    this.SetDentValue(this.dentLength, this.dentDepth + eraseDentRate3);
                     break;
                 case MainCs.TagDentDepth3D:
-                    this.SetDentValue(this.dentLength, this.dentDepth - new Decimal(25, 0, 0, false, 3));
+                    this.SetDentValue(this.dentLength, this.dentDepth - eraseDentRate3);
                     break;
 
                 case MainCs.TagDentCommit:
