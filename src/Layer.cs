@@ -676,7 +676,7 @@ public class Layer
     public string GetSerializeDataPath(string pathIndex, PathCS path, GameObject beginNode = null)
     {
         string serializedData = "";
-        string pathIndexStr = "_" + pathIndex;
+        string pathIndexStr = PpfKeyDelimi_3 + pathIndex;
 
         serializedData += GetStringLinePZLC(pathIndexStr, path);
 
@@ -791,7 +791,7 @@ public class Layer
         PathCS path = node.GetComponent<NodeCS>().Path;
 
     
-        string pKey = "_" + pathIndex + "_" + nodeIndex;
+        string pKey = PpfKeyDelimi_3 + pathIndex + PpfKeyDelimi_3 + nodeIndex;
 
         ////////////Node
         serializedData += GetKeyValueLine( PpfKey_N + pKey, GetPositionString(node));
@@ -890,7 +890,7 @@ public class Layer
         Dictionary<GameObject, string> arcData = new Dictionary<GameObject, string>();
         Dictionary<GameObject, string> arcBezier = new Dictionary<GameObject, string>();
         Dictionary<GameObject, PathCS> bezierB2 = new Dictionary<GameObject, PathCS>();
-        string pKey = "_" + pathIndex;  
+        string pKey = PpfKeyDelimi_3 + pathIndex;  
         // Paths with one node or none get no nodes and no shape or colour. The path object created
         // for them still stays in the layer.
         int nodeCount = int.Parse(dict[PpfKey_NC + pKey]); 
@@ -949,7 +949,7 @@ public class Layer
         foreach (KeyValuePair<GameObject, string> hp in arcBezier)
         {
             GameObject node = hp.Key;
-            string[] wk = dict[hp.Value].Split('_');
+            string[] wk = dict[hp.Value].Split(PpfKeyDelimi_3);
             Vector3 position1 = GetVector3Value(wk[0], pastePosition);
             Vector3 position2 = GetVector3Value(wk[1], pastePosition);  
             PathCS bzPath = path.AddBezier(node);

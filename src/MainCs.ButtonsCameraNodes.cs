@@ -451,9 +451,9 @@ public partial class MainCs : MonoBehaviour {
         MoveCamera(main_camera.transform.position.x, main_camera.transform.position.y);
 
         while (true) {
-            // Screen pixel (251, 1) is the probed bottom-left point; its world position shifts
-            // each time ZoomCamera changes the depth.
-            Vector3 clickedPositionBottomLeft = unprojectMousePosition(new Vector2(251f, 1f)); //左下のワールド座標
+            // Screen pixel (panelWidth + 1, 1) is the probed bottom-left point; its world position
+            // shifts each time ZoomCamera changes the depth.
+            Vector3 clickedPositionBottomLeft = unprojectMousePosition(new Vector2(panelWidth + 1, 1f)); //左下のワールド座標
 
             // Stops at the first level where that point lies left of and below the target corner,
             // or at the last level of zList, so the loop always ends.

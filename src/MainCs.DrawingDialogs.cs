@@ -430,13 +430,13 @@ public partial class MainCs : MonoBehaviour
         {
             // Fixed limits bound the dot area; each side is then narrowed to the visible region
             // between the left panel and the right panel, whichever is tighter.
-            float left = -150;
+            float left = -halfWidth;
             float right = halfWidth;
-            float bottom = -110;
+            float bottom = -halfHeight;
             float top = halfHeight;
-            // Screen x 252 and Screen.width - panelWidth - 2 sit just inside the two panels, so no
-            // dots are placed behind them.
-            Vector3 diff1 = unprojectMousePosition(new Vector2(252f, 2f));
+            // Screen x panelWidth + 2 and Screen.width - panelWidth - 2 sit just inside the two
+            // panels, so no dots are placed behind them.
+            Vector3 diff1 = unprojectMousePosition(new Vector2(panelWidth + 2, 2f));
             Vector3 diff2 = unprojectMousePosition(new Vector2(Screen.width - panelWidth - 2, Screen.height - 2));
 
             if (left < diff1.x)
@@ -694,9 +694,9 @@ public partial class MainCs : MonoBehaviour
 
     private bool IsTouchArea(float argX)
     {
-        // Only x between the left panel edge at 250 and the right panel counts, e.g. width 1920
-        // and panelWidth 300 accept 250 < x < 1620.
-        return (250f < argX && argX < Screen.width - panelWidth);
+        // Only x between the left panel, panelWidth wide, and the right panel counts, e.g. width
+        // 1280 accepts 250 < x < 1030.
+        return (panelWidth < argX && argX < Screen.width - panelWidth);
     }
 
     private void ShowFileDialog(Boolean onLine)
@@ -840,7 +840,7 @@ public partial class MainCs : MonoBehaviour
         {
             // The single file saveData.txt in Application.persistentDataPath is overwritten on
             // every save.
-            StreamWriter writer = new StreamWriter(Application.persistentDataPath + "/saveData.txt");
+            StreamWriter writer = new StreamWriter(Application.persistentDataPath + "/" + saveFileName);
             writer.Write(sendData);
             writer.Flush();
             writer.Close();
@@ -858,7 +858,7 @@ public partial class MainCs : MonoBehaviour
         string txt = "";
         // StreamReader throws when the file does not exist; nothing here catches it, so the caller
         // receives the exception.
-        StreamReader reader = new StreamReader(Application.persistentDataPath + "/saveData.txt");
+        StreamReader reader = new StreamReader(Application.persistentDataPath + "/" + saveFileName);
         txt = reader.ReadToEnd();
         reader.Close();
         return txt;
@@ -1081,7 +1081,7 @@ public partial class MainCs : MonoBehaviour
     private void SetMoveRateValue(decimal arg)
     {
         // Clamped to keyMoveMin up to 50 and shown with three decimals, e.g. 2.5 shows "2.500 mm".
-        keyMoveRate = EditRate(arg, keyMoveMin, 50m);
+        keyMoveRate = EditRate(arg, keyMoveMin, moveRateMax);
         string val = keyMoveRate.ToString("0.000") + " mm";
         textMoveRate.text = val;
         SetEnabled(TagMoveRate1U, true);
@@ -1089,9 +1089,9 @@ public partial class MainCs : MonoBehaviour
         // need a step of 0.1 or keyMoveMin to stay at or above keyMoveMin.
         SetEnabled(TagMoveRate1D, (1 < keyMoveRate));
         SetEnabled(TagMoveRate2U, true);
-        SetEnabled(TagMoveRate2D, IsMoveRate(keyMoveRate, -0.1m, keyMoveMin, 50));
+        SetEnabled(TagMoveRate2D, IsMoveRate(keyMoveRate, -keyMoveMoveRate2, keyMoveMin, moveRateMax));
         SetEnabled(TagMoveRate3U, true);
-        SetEnabled(TagMoveRate3D, IsMoveRate(keyMoveRate, -keyMoveMin, keyMoveMin, 50));
+        SetEnabled(TagMoveRate3D, IsMoveRate(keyMoveRate, -keyMoveMin, keyMoveMin, moveRateMax));
     }
 
     private void SetCopyPasteRateValue(decimal arg)
@@ -1113,7 +1113,7 @@ public partial class MainCs : MonoBehaviour
     {
         // Clamped to 0.1 to 90 degrees; the preference stores the one-decimal text, so 12.34 is
         // shown and saved as "12.3" while the field keeps 12.34.
-        rotateAngle = EditRate(arg, 0.1m, 90.0m);
+        rotateAngle = EditRate(arg, rotateRateMin, rotateRateMax);
         string val = rotateAngle.ToString("0.0");
         textRotateRate.text = "∠ " + val + "°";
         PlayerPrefs.SetString(PpfKey_RotateRate, val);
@@ -1125,7 +1125,7 @@ public partial class MainCs : MonoBehaviour
     {
         // Clamped to 1 to 10 and stored without decimals, e.g. 2.6 saves as "3"; Redraw rebuilds
         // the grid dots for the new pitch.
-        gridPitch = EditRate(arg, 1.0m, 10.0m);
+        gridPitch = EditRate(arg, GridPitchMin, GridPitchMax);
         string val = gridPitch.ToString("0");
         textGridPitch.text = val + " mm";
         PlayerPrefs.SetString(PpfKey_GridPitch, val);

@@ -820,8 +820,8 @@ public partial class MainCs : MonoBehaviour
         }
         else
         {
-            SetEnabled(TagGridPitchDown, 1.0m < gridPitch);
-            SetEnabled(TagGridPitchUp, gridPitch < 10.0m);
+            SetEnabled(TagGridPitchDown, GridPitchMin < gridPitch);
+            SetEnabled(TagGridPitchUp, gridPitch < GridPitchMax);
             SetEnabled(TagDialogRotate, 1 < selectedCount);
         }
         SetText("");
@@ -833,12 +833,12 @@ public partial class MainCs : MonoBehaviour
     private void SetRotateRateEnabled()
     {
 
-        SetEnabled(TagRotateRate1U, IsMoveRate(rotateAngle, 10.0m, 0.1m, 90.0m));
-        SetEnabled(TagRotateRate1D, IsMoveRate(rotateAngle, -10.0m, 0.1m, 50.000m));
-        SetEnabled(TagRotateRate2U, IsMoveRate(rotateAngle, 1.0m, 0.1m, 90.0m));
-        SetEnabled(TagRotateRate2D, IsMoveRate(rotateAngle, -1.0m, 0.1m, 90.0m));
-        SetEnabled(TagRotateRate3U, IsMoveRate(rotateAngle, 0.1m, 0.1m, 90.0m));
-        SetEnabled(TagRotateRate3D, IsMoveRate(rotateAngle, -0.1m, 0.1m, 90.0m));
+        SetEnabled(TagRotateRate1U, IsMoveRate(rotateAngle, rotateRate1, rotateRateMin, rotateRateMax));
+        SetEnabled(TagRotateRate1D, IsMoveRate(rotateAngle, -rotateRate1, rotateRateMin, 50.000m));
+        SetEnabled(TagRotateRate2U, IsMoveRate(rotateAngle, rotateRate2, rotateRateMin, rotateRateMax));
+        SetEnabled(TagRotateRate2D, IsMoveRate(rotateAngle, -rotateRate2, rotateRateMin, rotateRateMax));
+        SetEnabled(TagRotateRate3U, IsMoveRate(rotateAngle, rotateRate3, rotateRateMin, rotateRateMax));
+        SetEnabled(TagRotateRate3D, IsMoveRate(rotateAngle, -rotateRate3, rotateRateMin, rotateRateMax));
     }
     /// <summary>
     /// next is passed to layer.LoadHistory. After a successful load the editor switches to
@@ -1004,7 +1004,7 @@ public partial class MainCs : MonoBehaviour
     private string[] GetSvgcLines(string fileData)
     {
 
-        string[] lines = fileData.Split('!');
+        string[] lines = fileData.Split(downLoadDataDelimi_2);
         if (lines.Length == 0 || !(lines[0].Equals("OK")))
         {
             return null;
@@ -1026,7 +1026,7 @@ public partial class MainCs : MonoBehaviour
             List<string> contentList = new List<string>(lines);
 
             //デコードした文字列からoauthdものタグを除いた文字列を得る.
-            string text = contentList[1].Split('^')[0];
+            string text = contentList[1].Split(downLoadDataDelimi_1)[0];
             // Existing selections are cleared so that in insert mode only the newly loaded paths
             // end up selected.
             layer.UnSelectAllNode();//追加読のために必要
@@ -1150,7 +1150,7 @@ public partial class MainCs : MonoBehaviour
     /// </summary>
     private void SetArcValue(decimal arg)
     {
-        arcRadius = EditRate(arg, 0.01m, maxArcValue);
+        arcRadius = EditRate(arg, arcRMin, maxArcValue);
         string tmp = arcRadius.ToString("0.00");
         textArc.text = tmp;
 

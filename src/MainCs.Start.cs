@@ -138,7 +138,7 @@ public partial class MainCs : MonoBehaviour {
         AddPanel(Panel_TR5);
 
         foreach (var obj in panelList){
-            obj.Value.Init(125);
+            obj.Value.Init(panelWidth / 2);
         }
 
         // Panel_TL and Panel_TR are the only registered panels that are not hidden here.
@@ -244,9 +244,9 @@ public partial class MainCs : MonoBehaviour {
         inputSpriteSize.text = "100";
 
         // グリッド・吸着・ノード表示
-        gridOn = "1".Equals(PlayerPrefs.GetString(PpfKey_GridOn, "1"));
-        snapOn = "1".Equals(PlayerPrefs.GetString(PpfKey_SnapOn, "1"));
-        nodeShowOn = "1".Equals(PlayerPrefs.GetString(PpfKey_NodeShowOn, "1"));
+        gridOn = OnState.Equals(PlayerPrefs.GetString(PpfKey_GridOn, OnState));
+        snapOn = OnState.Equals(PlayerPrefs.GetString(PpfKey_SnapOn, OnState));
+        nodeShowOn = OnState.Equals(PlayerPrefs.GetString(PpfKey_NodeShowOn, OnState));
 
         // ボタン作成
         NewButton();

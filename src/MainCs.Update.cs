@@ -61,7 +61,7 @@ public partial class MainCs : MonoBehaviour
                     // upload limit, each middle field is one entry, and the loop below skips the
                     // last field. For example "5!a^b^c^d!e^f^g^h!" splits into four parts: limit
                     // 5, two entries and an empty tail.
-                    string[] textArr = this.postResponse.Split('!');
+                    string[] textArr = this.postResponse.Split(MainCs.downLoadDataDelimi_2);
                     if (0 < textArr.Length){
                         // "passcheckNG" marks rejected credentials. The list is still cleared and
                         // any further fields are still turned into items.
@@ -80,7 +80,7 @@ public partial class MainCs : MonoBehaviour
                         this.downLoadList.ClearItem();
                         List<string> strList = new List<string>(textArr);
                         for (int idx = 1; idx < strList.Count - 1 ; idx++){
-                            string[] strArr = strList[idx].Split('^');
+                            string[] strArr = strList[idx].Split(MainCs.downLoadDataDelimi_1);
                             // Each entry needs at least four '^'-separated parts or the indexing
                             // throws. Each item is given TagDownLoadSvgData, so picking it comes
                             // back through the switch below as a download request.
@@ -232,7 +232,7 @@ public partial class MainCs : MonoBehaviour
                 {
                     if (this.ButtonList[MainCs.TagCopyPaste].gameObject.activeSelf) {
 
-                        StreamWriter sw = new StreamWriter(Application.persistentDataPath + "/copyData.txt");
+                        StreamWriter sw = new StreamWriter(Application.persistentDataPath + "/" + copyFileName);
                         foreach (PathCS pathCs in this.layer.GetSelectedPath())
                         {
                             sw.WriteLine(this.layer.GetSerializeDataPath("0", pathCs));
@@ -244,7 +244,7 @@ public partial class MainCs : MonoBehaviour
                 }
                 // Ctrl+V reads back whatever copyData.txt holds, including data from an earlier
                 // session. Before anything is copied the file does not exist, and nothing happens.
-                if (Input.GetKey(KeyCode.V) && File.Exists(Application.persistentDataPath + "/copyData.txt"))
+                if (Input.GetKey(KeyCode.V) && File.Exists(Application.persistentDataPath + "/" + copyFileName))
                 {
                     Vector3 v3Mouse = Input.mousePosition;
                     Debug.Log(v3Mouse.x);
@@ -255,7 +255,7 @@ public partial class MainCs : MonoBehaviour
                     // The rest of the drawing is unselected first, so after pasting only the
                     // pasted paths are selected. Later moves then act on the pasted paths alone.
                     this.layer.UnSelectAllNode();
-                    foreach (string line in File.ReadLines(Application.persistentDataPath + "/copyData.txt"))
+                    foreach (string line in File.ReadLines(Application.persistentDataPath + "/" + copyFileName))
                     {
                         this.layer.AddNodeFromText(line, Vector3.zero, null).SetAllNodeSelect(true);
                     }
@@ -446,19 +446,19 @@ public partial class MainCs : MonoBehaviour
                     // Grid, snap and node display toggles are stored as "1" or "0" strings and
                     // saved at once, so they survive a restart.
                     this.gridOn = !this.gridOn;
-                    PlayerPrefs.SetString(MainCs.PpfKey_GridOn, this.gridOn ? "1" : "0");
+                    PlayerPrefs.SetString(MainCs.PpfKey_GridOn, this.gridOn ? MainCs.OnState : MainCs.OffState);
                     PlayerPrefs.Save();
                     break;
                 //スナップ
                 case MainCs.TagSnapOnOff:
                     this.snapOn = !this.snapOn;
-                    PlayerPrefs.SetString(MainCs.PpfKey_SnapOn, this.snapOn ? "1" : "0");
+                    PlayerPrefs.SetString(MainCs.PpfKey_SnapOn, this.snapOn ? MainCs.OnState : MainCs.OffState);
                     PlayerPrefs.Save();
                     break;
                 //ノードシーオンオフ
                 case MainCs.TagNodeShowOnOff:
                     this.nodeShowOn = !this.nodeShowOn;
-                    PlayerPrefs.SetString(MainCs.PpfKey_NodeShowOn, this.nodeShowOn ? "1" : "0");
+                    PlayerPrefs.SetString(MainCs.PpfKey_NodeShowOn, this.nodeShowOn ? MainCs.OnState : MainCs.OffState);
                     PlayerPrefs.Save();
                     break;
                 // メイン 左３
