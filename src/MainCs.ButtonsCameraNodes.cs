@@ -290,10 +290,10 @@ public partial class MainCs : MonoBehaviour {
     /// the rect starts at (192, 640); row 0 needs a texture at least 1024 pixels tall. The (0, 0)
     /// pivot anchors each sprite at its bottom-left corner.
     /// </summary>
-    private Sprite GetSprite(Texture2D src, string atop, string aleft) {
-        int ittp = int.Parse(atop) * 64;
-        int itlt = (15 - int.Parse(aleft)) * 64;
-        return Sprite.Create(src, new Rect(ittp, itlt, 64, 64),
+    private Sprite GetSprite(Texture2D src, string column, string row) {
+        int x = int.Parse(column) * 64;
+        int y = (15 - int.Parse(row)) * 64;
+        return Sprite.Create(src, new Rect(x, y, 64, 64),
                 new Vector2(0f, 0f));
     }
 

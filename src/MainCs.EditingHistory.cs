@@ -214,7 +214,7 @@ public partial class MainCs : MonoBehaviour
             string data = layer.GetSerializeDataPath("0", path, segmentNode_1);
 
             //td, 追加する=>アクセス
-            bool re = false;
+            bool inTail = false;
             // The tail starting at segmentNode_1 was serialised just above, before any removal.
             // This loop collects that tail in order; for nodes A,B,C,D with segment B–C it
             // collects C and D.
@@ -223,9 +223,9 @@ public partial class MainCs : MonoBehaviour
             {
                 if (node == segmentNode_1)
                 {
-                    re = true;
+                    inTail = true;
                 }
-                if (re)
+                if (inTail)
                 {
                     nodes.Add(node);
                 }
@@ -482,13 +482,13 @@ public partial class MainCs : MonoBehaviour
         int addableNodeCount = NodeLimit - layer.NodeCount;
         //編集系///////////////////////////////////////////////////////////////////
         //ノード数オーバーボタン無効
-        bool check = true;
+        bool nodeAddable = true;
         // New nodes are blocked when no room is left, or when only one slot remains and the
         // selection is not exactly one node. For example, addable 1 with 0 selected gives false,
         // and addable 1 with 1 selected gives true.
         if (addableNodeCount < 1 || (addableNodeCount.Equals(1) && !selectedCount.Equals(1)))
         {
-            check = false;
+            nodeAddable = false;
         }
 
         bool handleMode = false;
@@ -530,7 +530,7 @@ public partial class MainCs : MonoBehaviour
         }
 
         //addableNodeCountが0, もしくはaddableNodeCountが1かつ非選択
-        if (editMode.Equals(EDIT_MODE.NODE_ADD_MODE) && !check)
+        if (editMode.Equals(EDIT_MODE.NODE_ADD_MODE) && !nodeAddable)
         {
             // Node-add mode is left when the node limit rules above forbid adding.
             ChangeDefaultMode();
@@ -697,7 +697,7 @@ public partial class MainCs : MonoBehaviour
 
         //segment===============================================================
         bool segmentSelected = false;
-        bool segmentSelected2 = false;
+        bool fhbEnabled = false;
         // Exactly one path with one group: a group of 2 nodes is a segment, and a group of 5 or
         // more enables TagFhb.
         if (allSelectList.Count == 1 && selectedPathNodes.Count == 1)
@@ -708,10 +708,10 @@ public partial class MainCs : MonoBehaviour
             }
             if (5 <= selectedPathNodes[0].Count)
             {
-                segmentSelected2 = true;
+                fhbEnabled = true;
             }
         }
-        SetEnabled(TagFhb, segmentSelected2);
+        SetEnabled(TagFhb, fhbEnabled);
 
         bool straightEnabled = false;
         bool deleteEnabled = false;

@@ -22,15 +22,15 @@ public partial class MainCs : MonoBehaviour {
         // ロック
         Unlock = PlayerPrefs.GetInt(PpfKey_Unlock, -1) == 1;
         // 下絵スプライト
-        sri = Instantiate(ImagePrefab);
+        bgSprite = Instantiate(ImagePrefab);
         // The underlay sprite is built from the bundled texture and then deactivated, so it exists
         // but stays hidden until it is shown again. The texture reference is null if the resource
         // is missing, because the cast uses "as".
-        sri.transform.position = new Vector3(0, 0, 0);
-        sri.name = "bgsprite";
+        bgSprite.transform.position = new Vector3(0, 0, 0);
+        bgSprite.name = "bgsprite";
         Texture2D tmppng = Resources.Load("Sprite/initsprite", typeof(Texture2D)) as Texture2D;
         ShowSprite(tmppng);
-        sri.SetActive(false);
+        bgSprite.SetActive(false);
         //　モードボタン、表示テキスト
         modeText.Add(EDIT_MODE.NODE_ADD_MODE, TagNodeAdd);
         modeText.Add(EDIT_MODE.PATH_SELECT_MODE, TagSelectPath);

@@ -5,7 +5,7 @@
  * from the nodes' current positions, while resize always starts from the positions stored in
  * editNodePositionList. The dent tools place nodes relative to a segment's midpoint and direction.
  * Other members build a rectangle path from a drag, smooth point lists with a moving average, and
- * load and scale a background picture in sri.
+ * load and scale a background picture in bgSprite.
  */
 using System;
 using System.IO;
@@ -419,7 +419,7 @@ public partial class MainCs : MonoBehaviour {
     float sizeRate = (sliderSpriteSize.value / 100.0F);
     spriteResize = spriteInitSize * sizeRate;
 
-    sri.transform.localScale = new Vector3(spriteResize, spriteResize, spriteResize);
+    bgSprite.transform.localScale = new Vector3(spriteResize, spriteResize, spriteResize);
   }
 
 
@@ -498,10 +498,10 @@ public partial class MainCs : MonoBehaviour {
   }
 
 
-  # region load image and add sri, showsprite, ebug_read_jpgpng,Texture2DConverter_read_jpgpng, comm,
+  # region load image and add bgSprite, showsprite, ebug_read_jpgpng,Texture2DConverter_read_jpgpng, comm,
 
   /// <summary>
-  /// Wraps the whole texture in a sprite pivoted at its center. If sri has a SpriteRenderer, its
+  /// Wraps the whole texture in a sprite pivoted at its center. If bgSprite has a SpriteRenderer, its
   /// scale is reset to the base size of 10 and the sprite is replaced; otherwise only a warning is
   /// logged.
   /// </summary>
@@ -509,13 +509,13 @@ public partial class MainCs : MonoBehaviour {
         {
            //Texture（2Dテクスチャ）フォーマットからSprite(スプライト）フォーマットへ変換する
             Sprite imageconv = Sprite.Create(texture, new Rect(0,0, texture.width, texture.height), new Vector2(0.5f,0.5f));
-            SpriteRenderer sr = sri.GetComponent<SpriteRenderer>();
+            SpriteRenderer sr = bgSprite.GetComponent<SpriteRenderer>();
 
             // SpriteRendererが見つかった場合、スプライトを置き換える
             if (sr != null) {
               // Resetting the base also resets the scale that ResizeSpriteSize multiplies.
               spriteInitSize = 10.0F;
-              sri.transform.localScale = new Vector3(spriteInitSize, spriteInitSize, spriteInitSize);
+              bgSprite.transform.localScale = new Vector3(spriteInitSize, spriteInitSize, spriteInitSize);
 
               sr.sprite = imageconv;
             }

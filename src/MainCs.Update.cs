@@ -589,7 +589,7 @@ public partial class MainCs : MonoBehaviour
                     // stops drawing input until the panel is committed or hidden.
                     this.sliderSpriteSize.value = 100;
 
-                    this.sri.gameObject.SetActive(true);
+                    this.bgSprite.gameObject.SetActive(true);
                     this.dialogEnable = true;
                     this.SetPanelMode(Panel_TL2, Panel_TR5);
                     break;
@@ -617,7 +617,7 @@ public partial class MainCs : MonoBehaviour
                     break;
                 case MainCs.TagSpriteHide:
                     // Hiding deactivates the sprite object and keeps its texture.
-                    this.sri.gameObject.SetActive(false);
+                    this.bgSprite.gameObject.SetActive(false);
                     this.SetNormalMode();
                     break;
 
@@ -1168,8 +1168,8 @@ public partial class MainCs : MonoBehaviour
     									path.RemoveNode(node);
     								}
     								if (path.Closed) {
-    									GameObject[] gameObject = DeleteSegment(prevNode, nextNode);
-    									path = AddSegment(gameObject[0], gsanotherSvgPath.Nodes[0])[0].GetComponent<NodeCS>().Path;
+    									GameObject[] cutEnds = DeleteSegment(prevNode, nextNode);
+    									path = AddSegment(cutEnds[0], gsanotherSvgPath.Nodes[0])[0].GetComponent<NodeCS>().Path;
 
     								path.Commit(true);
     								}
@@ -1238,11 +1238,11 @@ public partial class MainCs : MonoBehaviour
                                 // the new path's start, then the new end (looked up by position on
                                 // the merged path2) to the second returned node.
                                 if (prevNodeExists && nextNodeExists && ! prevNodeIsbegin && ! nextNodeIsend){
-                                    GameObject[] gameObject = DeleteSegment(prevNode, nextNode);
+                                    GameObject[] cutEnds = DeleteSegment(prevNode, nextNode);
 
                                     Vector3 endV = ComCs.CloneVector(gsanotherSvgPath.Nodes[gsanotherSvgPath.Nodes.Count - 1]);
-                                    PathCS path2 = AddSegment(gameObject[0], gsanotherSvgPath.Nodes[0])[0].GetComponent<NodeCS>().Path;
-                                    AddSegment(path2.GetEdgeNode(endV), gameObject[1]);
+                                    PathCS path2 = AddSegment(cutEnds[0], gsanotherSvgPath.Nodes[0])[0].GetComponent<NodeCS>().Path;
+                                    AddSegment(path2.GetEdgeNode(endV), cutEnds[1]);
                                     
                                 } else {
                                     // Lone leftover nodes are removed from the source and added to
@@ -1457,11 +1457,11 @@ public partial class MainCs : MonoBehaviour
 
                 case MainCs.TagLoad:
                     this.HideAllDialog();
-                    string fileName = "";
+                    string svgc = "";
                     // When the loader reports true but returns an empty string, the chosen file
                     // was not usable. A hint stays on screen because btnStateFix then skips the
                     // button refresh.
-                    if (new WindowsFileIO().LoadSvgFile(out fileName) && fileName == "")
+                    if (new WindowsFileIO().LoadSvgFile(out svgc) && svgc == "")
                     {
                         btnStateFix = false;
                         this.textA.text = "当アプリケーションで保存したsvgファイルを選択してください。";
@@ -1469,10 +1469,10 @@ public partial class MainCs : MonoBehaviour
                     // Any non-empty result is loaded the same way as Ctrl+L: clear the board,
                     // parse with the "OK!" prefix, fit the camera, go to the default mode and save
                     // history.
-                    if (fileName != "")
+                    if (svgc != "")
                     {
                         this.layer.InitBoard();
-                        this.loadFromSaveFileData("OK!" + fileName);
+                        this.loadFromSaveFileData("OK!" + svgc);
                         this.MoveCameraShowAll();
                         this.ChangeDefaultMode();
                         this.saveHistory();
@@ -2098,14 +2098,14 @@ public partial class MainCs : MonoBehaviour
 
                 // History is skipped when the only selected node is a path's sole node. The next
                 // drag then saves it instead.
-                bool bug = false;
+                bool skipHistory = false;
                 GameObject selectedNode = this.layer.GetOnlyOneSelectedNode();
                 if( selectedNode != null){
                     if(selectedNode.GetComponent<NodeCS>().Path.Nodes.Count == 1){
-                        bug = true;
+                        skipHistory = true;
                     }
                 }
-                if (!bug)
+                if (!skipHistory)
                 {
                     this.saveHistory();
                 }
@@ -2221,7 +2221,7 @@ public partial class MainCs : MonoBehaviour
             this.nodeDraging = false;
         }
 
-        GameObject SNP_OBJ = null;
+        GameObject snapNode = null;
 
         Vector3 mousePosition = this.unprojectMousePosition(screenPosition);
 
@@ -2241,18 +2241,18 @@ public partial class MainCs : MonoBehaviour
         }
         if (this.snapOn && ! isHandle)
         {
-            SNP_OBJ = this.GetNodeSnap(mousePosition, this.clickingNode);
-            if (SNP_OBJ != null)
+            snapNode = this.GetNodeSnap(mousePosition, this.clickingNode);
+            if (snapNode != null)
             {
                 // A snap target is marked for joining only during an actual drag, so simply
                 // hovering over a node never joins paths.
-                if(IsConcat(SNP_OBJ, this.clickingNode) && this.nodeMoved)
+                if(IsConcat(snapNode, this.clickingNode) && this.nodeMoved)
                 {
-                    this.snapConcatNode = SNP_OBJ;
+                    this.snapConcatNode = snapNode;
                     this.snapConcatNode.GetComponent<NodeCS>().Path.IsConcat = true;
                 }
                 flgSnapOff = false;
-                snapMousePosition = SNP_OBJ.transform.position;
+                snapMousePosition = snapNode.transform.position;
             } else {
 
                 this.snapConcatNode = null;

@@ -28,7 +28,7 @@ public partial class MainCs : MonoBehaviour
     public GameObject ShperePrefab;
     public GameObject ImagePrefab;
 
-    GameObject sri;
+    GameObject bgSprite;
 
     ////////編集モードの種類///////////////////////////////////////////////////////////////
     /// <summary>

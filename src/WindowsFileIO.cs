@@ -39,7 +39,7 @@ public class WindowsFileIO
             ret = true;
 
             StreamReader sr = new StreamReader(ofd.FileName);
-            var ss = sr.ReadToEnd();
+            var fileText = sr.ReadToEnd();
             sr.Close();
 
 
@@ -47,7 +47,7 @@ public class WindowsFileIO
             // exactly four pieces, for example an empty piece, the data line, a closing line and a
             // trailing empty piece. The second piece is returned. Otherwise svgc stays empty while
             // the result is still true, because true only means a file was picked.
-            var splArr = ss.Split(new string[] { "<!--svgc" }, System.StringSplitOptions.None);
+            var splArr = fileText.Split(new string[] { "<!--svgc" }, System.StringSplitOptions.None);
 
             if (splArr.Count() == 2)
             {
