@@ -159,22 +159,22 @@ public class Layer
 
     public List<GameObject> GetAllNodes()
     {
-        List<GameObject> GetAllNodes = new List<GameObject>();
+        List<GameObject> allNodes = new List<GameObject>();
         foreach (PathCS path in Paths)
         {
             foreach (GameObject node in path.Nodes)
             {
-                GetAllNodes.Add(node);
+                allNodes.Add(node);
             }
             foreach (KeyValuePair<GameObject, PathCS> hp in path.bezierList)
             {
                 // Takes exactly the first two nodes of each handle path, so it expects every
                 // handle path to hold a pair.
-                GetAllNodes.Add(hp.Value.Nodes[0]);
-                GetAllNodes.Add(hp.Value.Nodes[1]);
+                allNodes.Add(hp.Value.Nodes[0]);
+                allNodes.Add(hp.Value.Nodes[1]);
             }
         }
-        return GetAllNodes;
+        return allNodes;
     }
 
 
@@ -243,12 +243,12 @@ public class Layer
     public GameObject GetSelectedHandle()
     {
         GameObject Handle = null;
-        List<GameObject> ret = this.GetAllSelectedNodes();
-        if (ret.Count == 1)
+        List<GameObject> selectedNodes = this.GetAllSelectedNodes();
+        if (selectedNodes.Count == 1)
         {
-            if (ret[0].GetComponent<NodeCS>().Path.IsHandle == true)
+            if (selectedNodes[0].GetComponent<NodeCS>().Path.IsHandle == true)
             {
-                Handle = ret[0];
+                Handle = selectedNodes[0];
             }
         }
         return Handle;
@@ -372,21 +372,22 @@ public class Layer
             selectedNodes.Add(path.GetNextNode(nodes[nodes.Count - 1]));
         }
 
-        // Here prv is the segment's end node and now is the node before it. Handle 0 sits near now
-        // and handle 1 near prv, and each is oriented from the outer neighbour. The flag is false
-        // only at the first and last place in the run, unless the run is a whole closed path.
+        // Here nodeBack is the segment's end node and nodeFront is the node before it. Handle 0
+        // sits near nodeFront and handle 1 near nodeBack, and each is oriented from the outer
+        // neighbour. The flag is false only at the first and last place in the run, unless the run
+        // is a whole closed path.
         for (int i = 0; i < selectedNodes.Count; i++)
         {
-            GameObject prv = selectedNodes[i];
-            GameObject now = path.GetPrevNode(prv);
+            GameObject nodeBack = selectedNodes[i];
+            GameObject nodeFront = path.GetPrevNode(nodeBack);
 
-            PathCS handle = path.GetHandle(prv);
+            PathCS handle = path.GetHandle(nodeBack);
             if (handle == null)
             {
-                handle = this.AddBezier(now, prv);
+                handle = this.AddBezier(nodeFront, nodeBack);
             }
-            handle.Nodes[0].transform.position = handle.bezierCs.GetB2HandlePosition((i != 0) | hasClosing, path.GetPrevNode(now), now, prv);
-            handle.Nodes[1].transform.position = handle.bezierCs.GetB2HandlePosition((i != (selectedNodes.Count - 1)) | hasClosing, path.GetNextNode(prv), prv, now);
+            handle.Nodes[0].transform.position = handle.bezierCs.GetB2HandlePosition((i != 0) | hasClosing, path.GetPrevNode(nodeFront), nodeFront, nodeBack);
+            handle.Nodes[1].transform.position = handle.bezierCs.GetB2HandlePosition((i != (selectedNodes.Count - 1)) | hasClosing, path.GetNextNode(nodeBack), nodeBack, nodeFront);
         }
 
         // Marks B2 on every segment but the last. For the open run [a,b,c,d], the segments ending
@@ -417,17 +418,17 @@ public class Layer
         }
         for (int i = start; i < result.Count; i++)
         {
-            GameObject prv = result[i];
-            GameObject now = path.GetPrevNode(prv);
+            GameObject nodeBack = result[i];
+            GameObject nodeFront = path.GetPrevNode(nodeBack);
 
-            PathCS handle = path.GetHandle(prv);
+            PathCS handle = path.GetHandle(nodeBack);
             if (handle == null)
             {
-                handle = this.AddBezier(now, prv);
+                handle = this.AddBezier(nodeFront, nodeBack);
             }
 
-            handle.Nodes[0].transform.position = handle.bezierCs.GetB2HandlePosition((i != 0) | hasClosing, path.GetPrevNode(now), now, prv);
-            handle.Nodes[1].transform.position = handle.bezierCs.GetB2HandlePosition((i != (result.Count - 1)) | hasClosing, path.GetNextNode(prv), prv, now);
+            handle.Nodes[0].transform.position = handle.bezierCs.GetB2HandlePosition((i != 0) | hasClosing, path.GetPrevNode(nodeFront), nodeFront, nodeBack);
+            handle.Nodes[1].transform.position = handle.bezierCs.GetB2HandlePosition((i != (result.Count - 1)) | hasClosing, path.GetNextNode(nodeBack), nodeBack, nodeFront);
         }
     }
 
@@ -680,7 +681,7 @@ public class Layer
 
         serializedData += GetStringLinePZLC(pathIndexStr, path);
 
-        int nodeCount = -1;
+        int nodeIndex = -1;
         bool start = false;
         if (beginNode == null)
         {
@@ -695,11 +696,11 @@ public class Layer
             }
             if (start == true)
             {
-                nodeCount++;
-                serializedData += GetSerializeDataNode(node, pathIndex, nodeCount.ToString());
+                nodeIndex++;
+                serializedData += GetSerializeDataNode(node, pathIndex, nodeIndex.ToString());
             }
         }
-        serializedData += GetKeyValueLine(PpfKey_NC + pathIndexStr, (nodeCount + 1).ToString());
+        serializedData += GetKeyValueLine(PpfKey_NC + pathIndexStr, (nodeIndex + 1).ToString());
         return serializedData;
     }
 
@@ -715,13 +716,13 @@ public class Layer
         string serializedData = "";
 
         PathCS path = newBeginNode.GetComponent<NodeCS>().Path;
-        int pathNodes = path.Nodes.Count;
+        int nodeCount = path.Nodes.Count;
         
         GameObject now = newBeginNode;
         List<GameObject> wk = new List<GameObject>();
         wk.Add(now);
       
-        for (int i = 1; i < pathNodes; i ++)
+        for (int i = 1; i < nodeCount; i ++)
         {
             now = path.GetNextNode(now);
             wk.Add(now);
@@ -730,12 +731,12 @@ public class Layer
         string pathIndexStr = "_0";
         serializedData += GetStringLinePZLC(pathIndexStr, path);
 
-        for (int i = 0; i < pathNodes; i++)
+        for (int i = 0; i < nodeCount; i++)
         {
             serializedData += GetSerializeDataNode(wk[i], "0", i.ToString());
         }
 
-        serializedData += GetKeyValueLine(PpfKey_NC + pathIndexStr, pathNodes.ToString());
+        serializedData += GetKeyValueLine(PpfKey_NC + pathIndexStr, nodeCount.ToString());
 
         RemovePath(path);
 
@@ -888,7 +889,7 @@ public class Layer
         }
 
         Dictionary<GameObject, string> arcData = new Dictionary<GameObject, string>();
-        Dictionary<GameObject, string> arcBezier = new Dictionary<GameObject, string>();
+        Dictionary<GameObject, string> bezierData = new Dictionary<GameObject, string>();
         Dictionary<GameObject, PathCS> bezierB2 = new Dictionary<GameObject, PathCS>();
         string pKey = PpfKeyDelimi_3 + pathIndex;  
         // Paths with one node or none get no nodes and no shape or colour. The path object created
@@ -913,7 +914,7 @@ public class Layer
 
                 if (dict.ContainsKey(pathNodeKeyH) == true)  //Handle
                 {
-                    arcBezier.Add(node, pathNodeKeyH); 
+                    bezierData.Add(node, pathNodeKeyH); 
                 }
 
                 if (dict.ContainsKey(pathNodeKeyB2) == true)  //B2
@@ -946,7 +947,7 @@ public class Layer
            
         }
 
-        foreach (KeyValuePair<GameObject, string> hp in arcBezier)
+        foreach (KeyValuePair<GameObject, string> hp in bezierData)
         {
             GameObject node = hp.Key;
             string[] wk = dict[hp.Value].Split(PpfKeyDelimi_3);

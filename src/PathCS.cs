@@ -165,18 +165,18 @@ public class PathCS
         }
     }
 
-    public GameObject AddPathNode(Vector3 vector3)
+    public GameObject AddPathNode(Vector3 position)
     {
         // Every node, including the two handle nodes made in AddBezier, is an instance of the same
         // prefab.
         GameObject nodeSphere = GameObject.Instantiate(ShperePrefab);
-        AddInsertNode(-1, vector3, nodeSphere);
+        AddInsertNode(-1, position, nodeSphere);
         return nodeSphere;
 
     }
 
     // ノードの追加
-    public GameObject AddPathNode(GameObject node, Vector3 vector3)
+    public GameObject AddPathNode(GameObject node, Vector3 position)
     {
         // もとに戻す方向へ追加する場合はパス反転。
         if ( node == pathNodes[0])
@@ -186,12 +186,12 @@ public class PathCS
             // keeps new next to A.
             ReverseNodeList();
         }
-        return AddPathNode(vector3);
+        return AddPathNode(position);
     }
 
-    private void InsertNode( int index, Vector3 vector3, GameObject nodeSphere)
+    private void InsertNode( int index, Vector3 position, GameObject nodeSphere)
     {
-        AddInsertNode(index, vector3, nodeSphere);
+        AddInsertNode(index, position, nodeSphere);
 
     }
 
@@ -263,9 +263,9 @@ public class PathCS
             // bezierCs.Reverse swaps the control points to match.
             if( IsBezierNode( node))
             {
-                PathCS obj = bezierList[node];
-                obj.bezierCs.Reverse(); // cps 入れ替え
-                newBezierList.Add( GetPrevNode(node), obj);
+                PathCS handle = bezierList[node];
+                handle.bezierCs.Reverse(); // cps 入れ替え
+                newBezierList.Add( GetPrevNode(node), handle);
             }
         }
 
@@ -500,17 +500,17 @@ public class PathCS
         }
 
 
-        bool flag = false;
+        bool targetPassed = false;
 
         foreach (GameObject n in pathNodes)
         {
-            if (flag)
+            if (targetPassed)
             {
                 node = n;
                 break;
             }
 
-            flag = n.Equals(target);
+            targetPassed = n.Equals(target);
         }
 
         return node;
@@ -1001,13 +1001,13 @@ public class PathCS
     {
         // True if any node is selected or either handle node of any curve keyed on a path node is
         // selected.
-        bool flag = false;
+        bool isSelected = false;
         foreach (GameObject node in pathNodes)
         {
             // ノードが選択されているか
             if (node.GetComponent<NodeCS>().IsSelected)
             {
-                flag = true;
+                isSelected = true;
                 break;
             }
             else
@@ -1018,7 +1018,7 @@ public class PathCS
                 {
                     if( handle.pathNodes[0].GetComponent<NodeCS>().IsSelected || handle.pathNodes[1].GetComponent<NodeCS>().IsSelected)
                     {
-                        flag = true;
+                        isSelected = true;
                         break;
                     }
                 }
@@ -1027,7 +1027,7 @@ public class PathCS
 
         }
 
-        return flag;
+        return isSelected;
     }
 
     // 区間の両端が選択されているか
@@ -1112,11 +1112,11 @@ public class PathCS
         else if (IsBezierNode(node))
         {
             // Bezier連続部のレンダリング
-            foreach (Vector3 vector in bezierList[node].bezierCs.GetBezierLines(0.75f))
+            foreach (Vector3 point in bezierList[node].bezierCs.GetBezierLines(0.75f))
             {
-                addstlpoint(vector);
-                lineDrawer.SetSegment(prevPosition, vector, pathNormalLineWidth, color);
-                prevPosition = ComCs.CloneVector(vector);
+                addstlpoint(point);
+                lineDrawer.SetSegment(prevPosition, point, pathNormalLineWidth, color);
+                prevPosition = ComCs.CloneVector(point);
             }
 
             // ハンドルのレンダリング
