@@ -25,18 +25,18 @@ public class ArcLineCs
         this.radius = radius;
         // Table resolution grows with the radius: radius 25 gives 12 * 3 * 2 = 72 steps of 5
         // degrees.
-        var daveNum = 12 * int.Parse(Mathf.Ceil(radius / 10.0f).ToString()) * 2;
-        radAscList = new float[daveNum * 2 + 1];
+        var stepCount = 12 * int.Parse(Mathf.Ceil(radius / 10.0f).ToString()) * 2;
+        radAscList = new float[stepCount * 2 + 1];
         // After this loop and the two assignments below, the array holds 0 up to 2π, then one step
         // up to 2π again, so a sweep can run past 2π without wrapping indices.
-        for (var i = 0; i < daveNum; i++)
+        for (var i = 0; i < stepCount; i++)
         {
             var ii = (float)i;
-            radAscList[i] = Mathf.PI * 2.0f * (ii / daveNum);
-            radAscList[i + daveNum] = radAscList[i];
+            radAscList[i] = Mathf.PI * 2.0f * (ii / stepCount);
+            radAscList[i + stepCount] = radAscList[i];
         }
-        radAscList[daveNum] = Mathf.PI * 2;
-        radAscList[daveNum * 2] = Mathf.PI * 2;
+        radAscList[stepCount] = Mathf.PI * 2;
+        radAscList[stepCount * 2] = Mathf.PI * 2;
 
         SetArcBeginEnd();
     }
@@ -104,24 +104,24 @@ public class ArcLineCs
 
             var th1 = Mathf.Atan2(yJ - yII, xJ - xII);
             var th2 = Mathf.Atan2(yL - yII, xL - xII);
-            // Half the corner angle, signed by the turn so that th1 + lr points along the bisector
-            // between the two edges.
-            var lr = Mathf.Abs(th2 - th1);
-            if (Mathf.PI < lr)
+            // Half the corner angle, signed by the turn so that th1 + halfAngle points along the
+            // bisector between the two edges.
+            var halfAngle = Mathf.Abs(th2 - th1);
+            if (Mathf.PI < halfAngle)
             {
-                lr = 2 * Mathf.PI - lr;
+                halfAngle = 2 * Mathf.PI - halfAngle;
             }
-            lr /= 2;
+            halfAngle /= 2;
             if (this.lr < 0)
             {
-                lr *= -1;
+                halfAngle *= -1;
             }
-            var radian = th1 + lr;
+            var radian = th1 + halfAngle;
             // rT is the distance from the corner to each tangent point along the edges, and rC is
             // the distance to the centre along the bisector. A right-angle corner with radius 10
             // gives half angle π/4, rT = 10 and rC about 14.14.
-            var rT = this.radius / Mathf.Tan(Mathf.Abs(lr));
-            var rC = this.radius / Mathf.Sin(Mathf.Abs(lr));
+            var rT = this.radius / Mathf.Tan(Mathf.Abs(halfAngle));
+            var rC = this.radius / Mathf.Sin(Mathf.Abs(halfAngle));
             var iiCl = ComCs.CloneVector(this.node.transform.position);
             this.center = ComCs.GetPosition(iiCl, rC, radian);
             this.begin = ComCs.GetPosition(iiCl, rT, th1);
@@ -135,41 +135,41 @@ public class ArcLineCs
     public List<float>GetArcSegment()
     {
         //左周りか右周りか
-        var lr = this.lr < 0;
+        var ascending = this.lr < 0;
 
         var beginRad = ComCs.GetDirection(this.center, this.begin);
         var endRad = ComCs.GetDirection(this.center, this.end);
         var result = new List<float>();
-        var begin = lr ? beginRad : endRad;
-        var end = lr ? endRad : beginRad;
+        var fromRad = ascending ? beginRad : endRad;
+        var toRad = ascending ? endRad : beginRad;
         // isLine false means the sweep wraps past 2π, and the second lap of the table covers that
         // part.
-        var isLine = begin < end;
+        var isLine = fromRad < toRad;
 
-        var isDen = false;
+        var collecting = false;
         foreach (var nowRad in radAscList)
         {
-            // Table angles are skipped until one exceeds begin, and from then on each is collected
-            // until one passes end. Example: begin 6.0 and end 0.3 collect the values above 6.0,
-            // then 2π, then the second-lap values up to 0.3.
-            if (begin < nowRad)
+            // Table angles are skipped until one exceeds fromRad, and from then on each is
+            // collected until one passes toRad. Example: fromRad 6.0 and toRad 0.3 collect the
+            // values above 6.0, then 2π, then the second-lap values up to 0.3.
+            if (fromRad < nowRad)
             {
-                isDen = true;
+                collecting = true;
             }
-            if (isDen)
+            if (collecting)
             {
-                if ((isLine && end < nowRad) || (!isLine && end < nowRad && nowRad < begin))
+                if ((isLine && toRad < nowRad) || (!isLine && toRad < nowRad && nowRad < fromRad))
                 {
                     break;
                 }
-                else if (lr)
+                else if (ascending)
                 {
                     result.Add(nowRad);
                 }
                 else
                 {
-                    // When lr is false the sweep runs from endRad, so the angles are inserted at
-                    // the front and the list still runs from beginRad to endRad.
+                    // When ascending is false the sweep runs from endRad, so the angles are inserted
+                    // at the front and the list still runs from beginRad to endRad.
                     result.Insert(0, nowRad);
                 }
             }

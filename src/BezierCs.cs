@@ -144,14 +144,14 @@ public class BezierCs
         return ComCs.GetPosition(nodeAnchor, distance, direction);
     }
 
-    public Vector3 GetHandlePosition(GameObject nodeB1, GameObject nodeB2, float radius)
+    public Vector3 GetHandlePosition(GameObject nodeB1, GameObject nodeB2, float degrees)
     {
         // Placed a third of the B1–B2 distance from nodeB1, along the direction to nodeB2 turned
-        // by radius read as degrees: radius 90 turns it a quarter turn counterclockwise.
+        // by degrees: 90 turns it a quarter turn counterclockwise.
         var d = ComCs.GetDistance(nodeB1, nodeB2);
         var h1l = d / 3;
         var h3r = ComCs.GetDirection(nodeB1, nodeB2);
-        var radian = h3r + (radius / 360 * 2 * Mathf.PI);
+        var radian = h3r + (degrees / 360 * 2 * Mathf.PI);
         var position = ComCs.GetPosition(nodeB1, h1l, radian);
         return position;
 

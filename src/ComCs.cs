@@ -249,10 +249,10 @@ public class ComCs
      * @param Vector3 position2
      * @return Vector3
      */
-    public static Vector3 GetCenter(Vector3 fff1, Vector3 eee1)
+    public static Vector3 GetCenter(Vector3 position1, Vector3 position2)
     {
         // Midpoint of the two points in x and y, with z forced to 0.
-        return new Vector3(fff1.x / 2 + eee1.x / 2, fff1.y / 2 + eee1.y / 2, 0);
+        return new Vector3(position1.x / 2 + position2.x / 2, position1.y / 2 + position2.y / 2, 0);
     }
 
     /**
@@ -262,9 +262,9 @@ public class ComCs
      * @param Vector2 position2
      * @return Vector2
      */
-    public static Vector2 GetCenter(Vector2 fff1, Vector2 eee1)
+    public static Vector2 GetCenter(Vector2 position1, Vector2 position2)
     {
-        return new Vector2(fff1.x / 2 + eee1.x / 2, fff1.y / 2 + eee1.y / 2);
+        return new Vector2(position1.x / 2 + position2.x / 2, position1.y / 2 + position2.y / 2);
     }
 
     /**

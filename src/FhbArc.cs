@@ -67,12 +67,12 @@ public class FhbArc {
         float LR = ComCs.GetLR(dirA, dirB);
 
         // The sign of this first turn must hold for every later turn in the run.
-        bool isRight = 0 < LR;//後続に使用する。
+        bool isLeft = 0 < LR;//後続に使用する。
 
         dirA = dirB;
         dirB = directions[beginIndex + 3];
         LR = ComCs.GetLR(dirA, dirB);
-        if (isRight != 0 < LR)
+        if (isLeft != 0 < LR)
         {//無効な分割です。
             return null;
         }
@@ -122,7 +122,7 @@ public class FhbArc {
         {
             dirB = directions[i];
             LR = ComCs.GetLR(dirA, dirB);
-            if (isRight != 0 < LR)
+            if (isLeft != 0 < LR)
             {
                 break;
             }

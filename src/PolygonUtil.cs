@@ -80,14 +80,14 @@ public class PolygonUtil
         int outerIndex = 0;
         // Starts from the first point's y and switches to any outline that owns a strictly higher
         // point. On a tie the earlier outline stays outer.
-        float resultValue = paths[0][0].y;
+        float maxY = paths[0][0].y;
         for (int i = 0; i < paths.Count; i++)
         {
             for (int j = 0; j < paths[i].Count; j++)
             {
-                if (resultValue < paths[i][j].y)
+                if (maxY < paths[i][j].y)
                 {
-                    resultValue = paths[i][j].y;
+                    maxY = paths[i][j].y;
                     outerIndex = i;
                 }
             }
@@ -197,8 +197,8 @@ public class PolygonUtil
 
         // Subtracting t[3] and half of t[2]-t[3] moves x by the midpoint of t[3] and t[2].
         // Likewise y is moved by the midpoint of t[1] and t[0].
-        var distanceX = t[0] - t[1];
-        var distanceY = t[2] - t[3];
+        var distanceY = t[0] - t[1];
+        var distanceX = t[2] - t[3];
 
         var halfThick = thick / 2;
         var vs = new List<Vector3>();
@@ -207,7 +207,7 @@ public class PolygonUtil
         foreach (var v in frontVertices)
         {
             var newV = new Vector3(
-                v.x - t[3] - distanceY / 2, v.y - t[1] - distanceX / 2, v.z);
+                v.x - t[3] - distanceX / 2, v.y - t[1] - distanceY / 2, v.z);
             var newV2 = ComCs.CloneVector(newV);
             newV.z = -halfThick;
             newV2.z = halfThick;
