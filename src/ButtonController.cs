@@ -16,7 +16,7 @@ public class ButtonController: MonoBehaviour
     private RectTransform backColorRect;
 
     //contructor
-    public void init(string buttonId,Sprite asprite1, Vector3 position, Transform parent,bool toggle)
+    public void init(string buttonId,Sprite sprite, Vector3 position, Transform parent,bool toggle)
     {
 
         this.buttonId = buttonId;
@@ -28,8 +28,8 @@ public class ButtonController: MonoBehaviour
         this.checkedOn = false;
         this.GetComponent<Button>().onClick.AddListener(OnClick);
 
-        var this_div = this.GetComponent(typeof(RectTransform)) as RectTransform;
-        this_div.sizeDelta = new Vector2(64, 64);
+        var buttonRect = this.GetComponent(typeof(RectTransform)) as RectTransform;
+        buttonRect.sizeDelta = new Vector2(64, 64);
 
         var backColor = this.transform.Find("ImageBackColor").gameObject;
 
@@ -40,7 +40,7 @@ public class ButtonController: MonoBehaviour
 
         //ImageのSprite属性にseleceで選択している画像を挿入する
         var buttonSprite = backColor.transform.Find("ButtonSprite").gameObject;
-        buttonSprite.GetComponent<Image>().sprite = asprite1;
+        buttonSprite.GetComponent<Image>().sprite = sprite;
         this.imageRect = buttonSprite.GetComponent(typeof(RectTransform)) as RectTransform;
 
     }

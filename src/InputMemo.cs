@@ -8,19 +8,19 @@ using UnityEngine.UI;
 
 public class InputMemo : MonoBehaviour {
 
-	private InputField inputField1 = null;
+	private InputField inputField = null;
 
 	// 正規表現用
-	private Regex notIntReg1 = new Regex( @"[^0-9a-zA-Z\-\,\.\s]" );
+	private Regex disallowedChars = new Regex( @"[^0-9a-zA-Z\-\,\.\s]" );
 
 	// Use this for initialization
 	void Start () {
-		inputField1 = GetComponent<InputField>();
-		inputField1.onValueChanged.AddListener( t => OnValueChange() );
+		inputField = GetComponent<InputField>();
+		inputField.onValueChanged.AddListener( t => OnValueChange() );
 	}
 
 	public void OnValueChange()
 	{
-		inputField1.text = notIntReg1.Replace( inputField1.text, "" );
+		inputField.text = disallowedChars.Replace( inputField.text, "" );
 	}
 }

@@ -20,9 +20,9 @@ public class ItemButtonClick : MonoBehaviour {
 		this.data_id = data_id;
 		this.memo = memo;
 
-		GameObject objbuf = base.transform.root.gameObject;
-		Text date_txt = ComCs.GetFindCompornent( objbuf.transform, "TextDate", "Text") as Text;
-		Text memo_txt = ComCs.GetFindCompornent( objbuf.transform, "TextMemo", "Text") as Text;
+		GameObject root = base.transform.root.gameObject;
+		Text date_txt = ComCs.GetFindCompornent( root.transform, "TextDate", "Text") as Text;
+		Text memo_txt = ComCs.GetFindCompornent( root.transform, "TextMemo", "Text") as Text;
 		
 		date_txt.text = date;
 		memo_txt.text = memo;

@@ -31,12 +31,12 @@ public class ListViewController : MonoBehaviour
 		float height = itemRect.transform.childCount * itemHight + itemHight;
 		itemRect.sizeDelta = new Vector2( itemRect.sizeDelta.x,height);
 
-		GameObject list = (GameObject)Instantiate( itemPrefab );
-		GameObject buttonDrawing = ComCs.GetRectTransform(list.transform, "BackGround").gameObject; 
+		GameObject item = (GameObject)Instantiate( itemPrefab );
+		GameObject buttonDrawing = ComCs.GetRectTransform(item.transform, "BackGround").gameObject; 
 	    GameObject buttonDownLoad = ComCs.GetRectTransform(buttonDrawing.transform, "ButtonDownLoad").gameObject;
         // The label shows data_id padded to six characters, in brackets, followed by the date.
         buttonDownLoad.GetComponent<ItemButtonClick>().SetData_id(user_id, data_id,"[ " + data_id.PadLeft(6, ' ') + " ]  " + date, memo,  buttonId);
 
-        list.transform.SetParent(this.itemRect,false) ;
+        item.transform.SetParent(this.itemRect,false) ;
     }
 }

@@ -31,7 +31,7 @@ public class StlUtil
 
         ret.Add("solid \"stl\"");
 
-        var frontBackCount = false;
+        var firstOfQuad = false;
 
         // Vertices.Count serves as the side-triangle count. Each outline point gives one quad of
         // two triangles and also two vertices, so both totals equal 2N. The normal is computed
@@ -40,8 +40,8 @@ public class StlUtil
         for (int i = 0; i < polygonUtil.Vertices.Count; i++)
         {
 
-            frontBackCount = !frontBackCount;
-            if (frontBackCount) facet = GetFacet(polygonUtil.SideTriangles[i]);
+            firstOfQuad = !firstOfQuad;
+            if (firstOfQuad) facet = GetFacet(polygonUtil.SideTriangles[i]);
             ret.AddRange(GetTriangleLins(polygonUtil.SideTriangles[i], facet));
         }
 
@@ -96,12 +96,12 @@ public class StlUtil
 
     public string GetFacet(List<int> triangle)
     {
-        var vector =
+        var normal =
             ComCs.GetNormalUnitVector(polygonUtil.Vertices[triangle[0]],
             polygonUtil.Vertices[triangle[1]],
             polygonUtil.Vertices[triangle[2]]);
 
-        var ret = "  facet normal " + vector.x.ToString(CultureInfo.InvariantCulture) + " " + vector.y.ToString(CultureInfo.InvariantCulture) + " " + vector.z.ToString(CultureInfo.InvariantCulture);
+        var ret = "  facet normal " + normal.x.ToString(CultureInfo.InvariantCulture) + " " + normal.y.ToString(CultureInfo.InvariantCulture) + " " + normal.z.ToString(CultureInfo.InvariantCulture);
 
         return ret;
     }

@@ -69,13 +69,13 @@ public class SvgCs
         var xList = new List<float>();
         var yList = new List<float>();
         var minXList = new List<float>();
-        var minYList = new List<float>();
+        var topYList = new List<float>();
         var maxXList = new List<float>();
-        var maxYList = new List<float>();
+        var bottomYList = new List<float>();
 
         // xList and yList are not cleared per path, so each entry holds the bounds of all paths so
-        // far and the last entry covers the whole drawing. minYList holds maxima of y and maxYList
-        // holds minima. A first path with no nodes makes Min throw.
+        // far and the last entry covers the whole drawing. A first path with no nodes makes Min
+        // throw.
         foreach (var path in this.layer.GetAllPaths())
         {
             foreach (var node in path.Nodes)
@@ -84,22 +84,22 @@ public class SvgCs
                 yList.Add(node.transform.position.y);
             }
             minXList.Add(xList.Min());
-            minYList.Add(yList.Max());
+            topYList.Add(yList.Max());
             maxXList.Add(xList.Max());
-            maxYList.Add(yList.Min());
+            bottomYList.Add(yList.Min());
         }
-        marginY = minYList.Max();
+        marginY = topYList.Max();
 
         // Example: x from -1 to 9 and y from 0 to 5 give firstW 10 and firstH 5.
         firstW = Mathf.Abs(maxXList.Max() - minXList.Min());
-        firstH = Mathf.Abs(minYList.Max() - maxYList.Min());
+        firstH = Mathf.Abs(topYList.Max() - bottomYList.Min());
 
         xList.Clear();
         yList.Clear();
         minXList.Clear();
-        minYList.Clear();
+        topYList.Clear();
         maxXList.Clear();
-        maxYList.Clear();
+        bottomYList.Clear();
 
         // Repeats the measure over every tile shifted by its step. With the example above and a 3
         // by 2 grid, the width is 30 and the height 10.
@@ -115,15 +115,15 @@ public class SvgCs
                         yList.Add(node.transform.position.y + firstH * y);
                     }
                     minXList.Add(xList.Min());
-                    minYList.Add(yList.Max());
+                    topYList.Add(yList.Max());
                     maxXList.Add(xList.Max());
-                    maxYList.Add(yList.Min());
+                    bottomYList.Add(yList.Min());
                 }
             }
         }
 
         width = Mathf.Abs(maxXList.Max() - minXList.Min());
-        height = Mathf.Abs(minYList.Max() - maxYList.Min());
+        height = Mathf.Abs(topYList.Max() - bottomYList.Min());
 
         longEdge = width < height ? height : width;
         marginX = -minXList.Min();
