@@ -31,8 +31,7 @@ public class ArcLineCs
         // up to 2π again, so a sweep can run past 2π without wrapping indices.
         for (var i = 0; i < stepCount; i++)
         {
-            var ii = (float)i;
-            radAscList[i] = Mathf.PI * 2.0f * (ii / stepCount);
+            radAscList[i] = Mathf.PI * 2.0f * ((float)i / stepCount);
             radAscList[i + stepCount] = radAscList[i];
         }
         radAscList[stepCount] = Mathf.PI * 2;

@@ -122,9 +122,8 @@ public class BezierCs
                 var distance2 = ComCs.GetDistance(nodeAnchor, nodeOtherNode);
                 distance = distance1 < distance2 ? distance1 : distance2;
                 //コーナーアンカーの基準点とは違う方にアンカーがあるため、そのコーナーアンカーから繋がるアンカー方向に一度線を伸ばす
-                var distance3 = ComCs.GetDistance(nodeAnchor, nodePrevNext);
                 var direction2 = ComCs.GetDirection(nodeAnchor, nodeOtherNode);
-                var anchor = ComCs.GetPosition(nodeAnchor, distance3, direction2);
+                var anchor = ComCs.GetPosition(nodeAnchor, distance1, direction2);
                 direction = ComCs.GetDirection(nodePrevNext.transform.position, anchor);
             }
             else

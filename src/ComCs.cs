@@ -814,22 +814,21 @@ public class ComCs
 
         foreach (var vector2 in nodes)
         {
-            var vector3 = (Vector3)vector2;
-            if (vector3.y < b)
+            if (vector2.y < b)
             {
-                b = vector3.y;
+                b = vector2.y;
             }
-            if (vector3.x < l)
+            if (vector2.x < l)
             {
-                l = vector3.x;
+                l = vector2.x;
             }
-            if (t < vector3.y)
+            if (t < vector2.y)
             {
-                t = vector3.y;
+                t = vector2.y;
             }
-            if (r < vector3.x)
+            if (r < vector2.x)
             {
-                r = vector3.x;
+                r = vector2.x;
             }
         }
 

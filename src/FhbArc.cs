@@ -224,8 +224,7 @@ public class FhbArc {
     /// </summary>
     public int GetStraightNodeCount(int startIndex, float straightRangeArg)
     {
-        int nodeCount = 0;
-        nodeCount = 1;
+        int nodeCount = 1;
         float dirA = directions[startIndex + 1];
         float dirB = 0f;
         float totalLR = 0f;
@@ -350,7 +349,7 @@ public class FhbArc {
                 otherPrev = otherArc.positions[otherArc.positions.Count - 2];
                 // A join at a direction change or a sharp split keeps the handle on the piece's
                 // own first step, with no added bend.
-                lastIsLRChange = (dirChanging || sharpDivided) ? true : false;
+                lastIsLRChange = dirChanging || sharpDivided;
             }
             else
             {
@@ -367,7 +366,7 @@ public class FhbArc {
             if (otherArc != null)
             {
                 otherPrev = otherArc.positions[1];
-                lastIsLRChange = (otherArc.dirChanging || otherArc.sharpDivided) ? true : false;
+                lastIsLRChange = otherArc.dirChanging || otherArc.sharpDivided;
             }
             else
             {

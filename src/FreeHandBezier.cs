@@ -127,11 +127,11 @@ public class FreeHandBezier
 				fhbArcHead.dirChanging = true;
 
 				// 方向が読める3要素の順方向に沿っているかどうか
-				int lr = 0 < ComCs.GetLR(pos3Tail, posHead0, posHead1) ? (int)FhbArc.LINE_TYPE.LEFT : (int)FhbArc.LINE_TYPE.RIGHT;
+				FhbArc.LINE_TYPE lr = 0 < ComCs.GetLR(pos3Tail, posHead0, posHead1) ? FhbArc.LINE_TYPE.LEFT : FhbArc.LINE_TYPE.RIGHT;
 
 				// lr is the side the three seam points turn toward, and it decides which piece
 				// receives the shared point.
-				if (lineTypeHead == (FhbArc.LINE_TYPE)lr)
+				if (lineTypeHead == lr)
 				{
 					// 先行と同じ方向なら中間点を先頭に挿入し、終端を更新する
 					int indexLast = fhbArcTail.GetCount() - 1;	// 終端の要素最後

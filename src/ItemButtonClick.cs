@@ -20,7 +20,7 @@ public class ItemButtonClick : MonoBehaviour {
 		this.data_id = data_id;
 		this.memo = memo;
 
-		GameObject root = base.transform.root.gameObject;
+		GameObject root = transform.root.gameObject;
 		Text date_txt = ComCs.GetFindCompornent( root.transform, "TextDate", "Text") as Text;
 		Text memo_txt = ComCs.GetFindCompornent( root.transform, "TextMemo", "Text") as Text;
 		

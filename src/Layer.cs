@@ -835,8 +835,7 @@ public class Layer
       
         value += node.transform.position.x.ToString(CultureInfo.InvariantCulture) + PpfKeyDelimi_4;
 
-        Vector2 pp = node.transform.position;
-        value += pp.y.ToString(CultureInfo.InvariantCulture);
+        value += node.transform.position.y.ToString(CultureInfo.InvariantCulture);
 
         return value;
     }
@@ -1011,7 +1010,7 @@ public class Layer
         // historyIndex.
         currentBoardHistoryCs = pathHistoryText;
 
-        return (pathHistoryText == "") ? false : true;
+        return pathHistoryText != "";
     }
 
     /// <summary>
@@ -1106,12 +1105,12 @@ public class Layer
     {
         // Undo is off at index 0, which is the blank starting entry or, after trimming, the oldest
         // entry kept.
-        return (this.historyIndex == 0) ? false : true;
+        return this.historyIndex != 0;
     }
 
     public bool IsRedo()
     {
-        return (this.historyIndex < this.historyList.Count - 1) ? true : false;
+        return this.historyIndex < this.historyList.Count - 1;
     }
 
 

@@ -31,7 +31,7 @@ public class ListViewController : MonoBehaviour
 		float height = itemRect.transform.childCount * itemHight + itemHight;
 		itemRect.sizeDelta = new Vector2( itemRect.sizeDelta.x,height);
 
-		GameObject item = (GameObject)Instantiate( itemPrefab );
+		GameObject item = Instantiate( itemPrefab );
 		GameObject buttonDrawing = ComCs.GetRectTransform(item.transform, "BackGround").gameObject; 
 	    GameObject buttonDownLoad = ComCs.GetRectTransform(buttonDrawing.transform, "ButtonDownLoad").gameObject;
         // The label shows data_id padded to six characters, in brackets, followed by the date.

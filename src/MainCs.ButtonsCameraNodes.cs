@@ -418,7 +418,7 @@ public partial class MainCs : MonoBehaviour {
 
         // Screen.width / 2 is integer division, so on odd screen sizes the centre pixel is rounded
         // down before unprojectMousePosition maps it to world space.
-        Vector3 clickedPosition = unprojectMousePosition(new Vector2((float)Mathf.FloorToInt(Screen.width / 2), (float)Mathf.FloorToInt(Screen.height / 2)));    //画面中心のワールド座標
+        Vector3 clickedPosition = unprojectMousePosition(new Vector2(Mathf.FloorToInt(Screen.width / 2), Mathf.FloorToInt(Screen.height / 2)));    //画面中心のワールド座標
         if (yoko) {
             // The 0.15 tolerance band is wider than one 0.1 step, so a step cannot jump over it:
             // an offset of 0.32 becomes 0.22, then 0.12, and stops there.

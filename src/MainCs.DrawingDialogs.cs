@@ -258,8 +258,7 @@ public partial class MainCs : MonoBehaviour
             }
             message = message + " path ";
             // The number after " path " is the size of the layer's ListPath.
-            int pathSelectCount = layer.ListPath.Count;
-            message = message + pathSelectCount.ToString();
+            message = message + layer.ListPath.Count.ToString();
         }
         textA.text = message;
     }
@@ -382,10 +381,10 @@ public partial class MainCs : MonoBehaviour
 
         // Min and Max throw on an empty sequence, so at least one path node must be selected
         // before this runs.
-        float minX = nX.Min() - 0;
-        float maxY = nY.Max() + 0;
-        float maxX = nX.Max() + 0;
-        float minY = nY.Min() - 0;
+        float minX = nX.Min();
+        float maxY = nY.Max();
+        float maxX = nX.Max();
+        float minY = nY.Min();
         // editRectCenter is the midpoint of the bounding box, e.g. x from 2 to 10 and y from 1 to
         // 5 gives (6, 3).
         editRectCenter = new Vector2((maxX + minX) / 2, (maxY + minY) / 2);
@@ -1056,8 +1055,7 @@ public partial class MainCs : MonoBehaviour
 
     private Boolean IsMoveRate(Decimal src, Decimal arg1, Decimal minValue, Decimal maxValue)
     {
-        Decimal val = 0.1m;
-        val = src + arg1;
+        Decimal val = src + arg1;
         // Raising is refused only when src is already at or above maxValue, so src + arg1 may pass
         // it; lowering is refused when src + arg1 would fall below minValue, e.g. 0.1 - 0.1
         // against a minimum of 0.1.

@@ -1023,10 +1023,9 @@ public partial class MainCs : MonoBehaviour
         string[] lines = GetSvgcLines(fileData);
         if (lines != null)
         {
-            List<string> contentList = new List<string>(lines);
 
             //デコードした文字列からoauthdものタグを除いた文字列を得る.
-            string text = contentList[1].Split(downLoadDataDelimi_1)[0];
+            string text = lines[1].Split(downLoadDataDelimi_1)[0];
             // Existing selections are cleared so that in insert mode only the newly loaded paths
             // end up selected.
             layer.UnSelectAllNode();//追加読のために必要

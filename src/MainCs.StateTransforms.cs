@@ -293,7 +293,6 @@ public partial class MainCs : MonoBehaviour {
   void InsertEditNodes(List<GameObject> targetSegment) {
     editNodes.Clear();
     dialogEnable = true;
-    editNodes.Clear();
 
     denNodeShowOn = nodeShowOn;
     nodeShowOn = false;

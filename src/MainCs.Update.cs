@@ -246,8 +246,7 @@ public partial class MainCs : MonoBehaviour
                 // session. Before anything is copied the file does not exist, and nothing happens.
                 if (Input.GetKey(KeyCode.V) && File.Exists(Application.persistentDataPath + "/" + copyFileName))
                 {
-                    Vector3 v3Mouse = Input.mousePosition;
-                    Debug.Log(v3Mouse.x);
+                    Debug.Log(Input.mousePosition.x);
                     if (this.IsTouchArea(Input.mousePosition.x))
                     {
                         Debug.Log("ペースト");
@@ -262,10 +261,9 @@ public partial class MainCs : MonoBehaviour
                     if (this.IsTouchArea(Input.mousePosition.x))
                     {
                         //原点からのマウスの座標と図の中心との差を出力
-                        Vector3 vDiff = Vector3.zero;
                         // The screen point of the mouse is turned into a drawing position so it
                         // can be compared with node positions.
-                        vDiff = this.unprojectMousePosition(new Vector2(Input.mousePosition.x, Input.mousePosition.y));
+                        Vector3 vDiff = this.unprojectMousePosition(new Vector2(Input.mousePosition.x, Input.mousePosition.y));
                         List<float> lxMin = new List<float>();
                         List<float> lxMax = new List<float>();
                         foreach (GameObject node in this.layer.GetAllSelectedPathNodes())
@@ -895,10 +893,9 @@ public partial class MainCs : MonoBehaviour
                     arcGroups.Add(onlyNode);
                     // The radius is first stored on the selected node through SetSelectedNodesR,
                     // and ArcLineCs is then built from the node with that same radius.
-                    Decimal arcRadius2 = this.arcRadius;
-                    this.SetSelectedNodesR((float)arcRadius2);
+                    this.SetSelectedNodesR((float)this.arcRadius);
 
-                    ArcLineCs arcLineCs = new ArcLineCs(onlyNode, (float)arcRadius2);
+                    ArcLineCs arcLineCs = new ArcLineCs(onlyNode, (float)this.arcRadius);
                     arcLineCs.SetArcBeginEnd();
                     // A tangent point that does not already match the neighbour gets a new node.
                     // Begin is inserted before the corner and end before the next node, giving
@@ -2586,12 +2583,9 @@ public partial class MainCs : MonoBehaviour
                             freeSelectLastNode = ComCs.CloneVector(screenPosition);
                             freeSelectNodeList.Add(mousePosition);
                         }else{
-                            float distance1 = 0;
-                            float rad1 = -1;
-
                             // A lasso point is added each time the pointer moves more than 5
                             // screen pixels.
-                            if (5 < Vector3.Distance(freeSelectLastNode, screenPosition) && distance1 != rad1)
+                            if (5 < Vector3.Distance(freeSelectLastNode, screenPosition))
                             {
                                 freeSelectLastNode = ComCs.CloneVector(screenPosition);
 
@@ -2625,17 +2619,12 @@ public partial class MainCs : MonoBehaviour
                                             }
                                             reJudgement.Add(reJudgement[0]);
 
-                                            int judgeCount = 0;
-                                            int matchCount = 0;
                                             foreach (PathCS _path in this.layer.Paths)
                                             {
                                                 foreach (GameObject _node in _path.Nodes)
                                                 {
-                                                    judgeCount += 1;
                                                     if (ComCs.IsPointInPolygon(_node.transform.position, reJudgement))
                                                     {
-                                                        matchCount += 1;
-
                                                         this.layer.ChangeNodeSelect(_node);
                                                     }
                                                 }

@@ -330,17 +330,17 @@ public class PathCS
 
     public bool IsBegin(GameObject node)
     {
-        return (GetBeginNode() == node) ? true : false;
+        return GetBeginNode() == node;
     }
 
     public bool IsEnd(GameObject node)
     {
-        return (GetEndNode() == node) ? true : false;
+        return GetEndNode() == node;
     }
 
     public bool IsBeginOrEnd(GameObject node)
     {
-        return (IsBegin(node) || IsEnd(node)) ? true : false;
+        return IsBegin(node) || IsEnd(node);
     }
 
     /// <summary>
@@ -349,7 +349,7 @@ public class PathCS
     /// </summary>
     public bool IsEdge(GameObject node)
     {
-        return (IsBegin(node) || IsEnd(node)) && !closed ? true : false;
+        return (IsBegin(node) || IsEnd(node)) && !closed;
     }
 
     // Path始点
@@ -528,8 +528,7 @@ public class PathCS
 
     public void SetSelectNode(GameObject node, bool select)
     {
-        NodeCS nodeCS = (NodeCS)node.GetComponent<NodeCS>();
-        nodeCS.SetSelect(select);
+        node.GetComponent<NodeCS>().SetSelect(select);
     }
 
     public void SetAllNodeSelect(bool select)
@@ -740,7 +739,7 @@ public class PathCS
         if (prevNode != null)
         {
             GameObject prevAnchor = GetBezierBackNode(anchor, prevNode);
-            if (prevAnchor != null && prevAnchor != null)
+            if (prevAnchor != null)
             {
                 PathCS anchorHandle = GetHandle(prevAnchor);
                 if (prevAnchor == anchor)
@@ -1069,9 +1068,7 @@ public class PathCS
             Vector3 prevPosition2 = ComCs.CloneVector(prevPosition);
             
             // 開始弧始点座標設定
-            Vector3 position2 = Vector3.zero;
-
-            position2 = arc.Begin;
+            Vector3 position2 = arc.Begin;
             addstlpoint(position2);
             lineDrawer.SetSegment(prevPosition2, position2, pathNormalLineWidth, color);
             prevPosition2 = ComCs.CloneVector(position2);
