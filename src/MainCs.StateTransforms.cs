@@ -95,7 +95,7 @@ public partial class MainCs : MonoBehaviour {
   private decimal maxArcValue = 0.00M;
   private decimal maxEraseDent = 0.0M;
 
-  # region Dent 11
+  # region Dent
 
   /// <summary>
   /// Nodes placed by DrawDent, which only acts once this list holds exactly four.
@@ -108,7 +108,7 @@ public partial class MainCs : MonoBehaviour {
 
   #endregion
 
-  # region copypaste 12
+  # region copypaste
   List<List<PathCS>> copyPastePaths = new List<List<PathCS>>();
   decimal copyPasteRate = 1.0M;
   List<Vector2> copyPasteHistory = new List<Vector2>(); // コピーポジションの履歴
@@ -119,14 +119,14 @@ public partial class MainCs : MonoBehaviour {
   #endregion
 
   
-  /* 背景色 01 */
+  /* 背景色 */
   private List<string> radioButtons = new List<string>();
 
   private Dictionary<string, GameObject>  ButtonList = new Dictionary<string,GameObject>();
 
   private Dictionary<string, PanelCs> panelList = new Dictionary<string, PanelCs>();
 
-  // 9 Size
+  // Size
   float spriteInitSize = 1.0F;
   /// <summary>
   /// spriteInitSize times the size slider rate, applied as the sprite's uniform scale.
@@ -412,7 +412,7 @@ public partial class MainCs : MonoBehaviour {
 
   /* **********************************************Resize ************************************* */
 
-  // 9 Size
+  // Size
   public void ResizeSpriteSize() {
     // ShowSprite sets the base size to 10, so a slider value of 50 gives scale 5.
     float sizeRate = (sliderSpriteSize.value / 100.0F);
@@ -497,7 +497,7 @@ public partial class MainCs : MonoBehaviour {
   }
 
 
-  # region load image and add bgSprite, showsprite, ebug_read_jpgpng,Texture2DConverter_read_jpgpng, comm,
+  # region load image and show it in bgSprite
 
   /// <summary>
   /// Wraps the whole texture in a sprite pivoted at its center. If bgSprite has a SpriteRenderer, its
