@@ -397,7 +397,7 @@ public partial class MainCs : MonoBehaviour
         rectLines.points3.Add(new Vector3(minX, minY, 0));
 
         rectLines.color = ComCs.colors[ComCs.COLORS.Keisen];
-        rectLines.lineWidth = 1f;
+        rectLines.lineWidth = LineWidth3;
         rectLines.Draw3D();
     }
 
@@ -416,7 +416,7 @@ public partial class MainCs : MonoBehaviour
         }
 
         freeLines.color = ComCs.colors[ComCs.COLORS.Keisen];
-        freeLines.lineWidth = 1f;
+        freeLines.lineWidth = LineWidth3;
         freeLines.Draw3D();
     }
 
@@ -560,7 +560,7 @@ public partial class MainCs : MonoBehaviour
         rectLines.points3.Add(initPosition);
 
         rectLines.color = ComCs.colors[ComCs.COLORS.Keisen];
-        rectLines.lineWidth = 1f;
+        rectLines.lineWidth = LineWidth3;
         rectLines.Draw3D();
         if (editMode.Equals(EDIT_MODE.RECT_SELECT_MODE))
         {

@@ -324,7 +324,7 @@ public partial class MainCs : MonoBehaviour {
      float ys = v0.y - v1.y;
 
       // Drags under 1 unit on either axis create nothing.
-      if( Mathf.Abs(xs) >= 1.0f && Mathf.Abs(ys) >= 1.0f ) {
+      if( Mathf.Abs(xs) >= squarMin && Mathf.Abs(ys) >= squarMin ) {
       PathCS path = layer.AddPath();
       path.AddPathNode(v0);
       // v0.x - xs equals v1.x, so for v0 (0,0) and v1 (4,3) the corners run (0,0), (4,0), (4,3),
