@@ -328,21 +328,21 @@ public partial class MainCs : MonoBehaviour
                 // Shift+Left or Shift+Right grows the first selected group by one node. Left uses
                 // the neighbour before the group's first node and Right the neighbour after its
                 // last node. At an open path's end the neighbour is null and nothing changes.
-                List<GameObject> SelectedPath = this.layer.GetFirstSelctedGroup();
-                if (0 < SelectedPath.Count)
+                List<GameObject> selectedGroup = this.layer.GetFirstSelctedGroup();
+                if (0 < selectedGroup.Count)
                 {
-                    PathCS pathCs = SelectedPath[0].GetComponent<NodeCS>().Path;
+                    PathCS pathCs = selectedGroup[0].GetComponent<NodeCS>().Path;
                     GameObject chNode = null;
                     if (Input.GetKey(KeyCode.LeftArrow)){
                         this.shortCutKey = false;
                         Debug.Log("LeftArrow");
-                        GameObject lastNode = SelectedPath[0];
-                        chNode = pathCs.GetPrevNode(lastNode);
+                        GameObject firstNode = selectedGroup[0];
+                        chNode = pathCs.GetPrevNode(firstNode);
                     }
                     if (Input.GetKey(KeyCode.RightArrow)){
                         this.shortCutKey = false;
                         Debug.Log("RightArrow");
-                        GameObject lastNode = SelectedPath[SelectedPath.Count - 1];
+                        GameObject lastNode = selectedGroup[selectedGroup.Count - 1];
                         chNode = pathCs.GetNextNode(lastNode);
                     }
                     if (chNode != null) {
