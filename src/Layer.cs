@@ -988,8 +988,7 @@ public class Layer
 
     /// <summary>
     /// next is added to historyIndex, so -1 steps back and +1 steps forward. An out-of-range step
-    /// changes nothing on the board but still clears currentBoardHistoryCs. The result is true only
-    /// when a non-empty entry was loaded.
+    /// changes nothing on the board. The result is true only when a non-empty entry was loaded.
     /// </summary>
     public bool LoadHistory(int next)
     {
@@ -1006,9 +1005,6 @@ public class Layer
                 this.loadFromText(pathHistoryText);
             }
         }
-        // Remembers the text of the entry on screen; the next saveHistory drops the entries after
-        // historyIndex.
-        currentBoardHistoryCs = pathHistoryText;
 
         return pathHistoryText != "";
     }
@@ -1022,7 +1018,6 @@ public class Layer
         // Entries after the one on screen are redo steps, which a new entry replaces; this also
         // holds on the blank first entry, whose text can't be told from other blank entries.
         this.historyList.RemoveRange(this.historyIndex + 1, this.historyList.Count - 1 - this.historyIndex);
-        currentBoardHistoryCs = "";
         // The text is taken before paths with fewer than two nodes are removed, so such paths are
         // still in the saved entry.
         string serializedData = this.GetSerializeData();
@@ -1060,27 +1055,9 @@ public class Layer
         this.historyIndex = historyList.Count - 1;
     }
 
-    public void removeHistory(string boardHistoryCs)
-    {
-        if (boardHistoryCs != "" && 0 < historyList.Count)
-        {
-            // Walks from the newest entry back and stops at the newest entry equal to the given
-            // text, so every entry saved after it is discarded.
-            for (int i = historyList.Count - 1; 0 <= i; i--)
-            {
-                if (historyList[i].Equals(boardHistoryCs) == true)
-                {
-                    break;
-                }
-                historyList.RemoveAt(i);
-            }
-        }
-        this.historyIndex = historyList.Count - 1;
-    }
     private List<string> historyList;
     private int historyIndex = -1;
     private int historyMax = 30; // 30
-    private string currentBoardHistoryCs = "";
 
     private Dictionary<string, string> GetPathList(string pathLines)
     {
