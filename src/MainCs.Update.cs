@@ -1771,8 +1771,8 @@ public partial class MainCs : MonoBehaviour
                     {
                         path.SetSelectNode(node,true);
                     }
-                    // Dent length and depth steps are 1.0, 0.1 and 0.025 (eraseDentRate1, eraseDentRate2 and
-                    // eraseDentRate3).
+                    // Dent length and depth steps are 1.0, 0.1 and 0.025 (eraseDentRate1,
+                    // eraseDentRate2 and eraseDentRate3).
                     this.SetDentValue(this.dentLength, this.dentDepth);
                     this.SetPanelMode(Panel_TL3, Panel_TR2);
                     break;
